@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+
+using Prism.Events;
+using Prism.Regions;
+using mset.NSDevice;
+using OBID.RFID.Readers.ID_ENGINE_ISC;
+using OBID.SC;
+using mset.NSComInterface;
+using mset.NSEventAggregator;
+using FEDM.Core.TagHandler;
+using mset.NSMemoryIc;
+
+namespace mset.NSComInterface.Nfc.Tasks
+{
+    #region Inventory
+
+    /// <summary>
+    /// Builds a fresh Device for every transponder in one reader inventory. Reader exceptions are
+    /// caught, and the list built so far is returned, possibly empty.
+    /// </summary>
+    static class NfcInventory
+    {
+        public static List<Device> Inventory(IEventAggregator ea, BaseComDevice ComDevice)
+        {
+            IEventAggregator Ea= ea;
+
+            NfcComDevice ScomDevice = (NfcComDevice)ComDevice;
+
+            Dictionary<string, TH_Base> table;
+
+            List<Device> deviceList = new List<Device>();
+            
+
+            // A missing or disconnected reader yields an empty list, which callers treat the same
+            // as no tag in the field.
+            if (ScomDevice.Reader == null || ScomDevice.Reader.GetReaderImpl().Connected == false)
+            {
+                return deviceList;
+            }
+
+            // Mark hardware as not available
+            Devices.Instance.ResetAvailableMarking();
+
+            try
+            {
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory(all:true, mode:0x00, antennas:0x01)");
+                table = ScomDevice.Reader.ITag.Inventory(true, 0x00, 0x01);
+
+                var values = table.Values;
+                string ic = "---";
+                foreach (TH_Base th in values)
+                {
+                    IcBase myIc = null;
+
+                    ic = th.GetIDD();
+
+                    // The model is chosen from characters of the IDD string: index 5 for STM,
+                    // indices 4 and 5 for Infineon. This assumes the IDD has at least six
+                    // characters.
+                    if (th is TH_ISO15693_STM)
+                    {
+                        if (ic[5] == '8')
+                        {
+                            myIc = new ST25DV02KW1();
+                        }
+                        else if (ic[5] == '9')
+                        {
+                            myIc = new ST25DV02KW2();
+                        }
+                        else
+                        {
+                            myIc = new ICUNKNOWN();
+                        }
+                    }
+                    else if (th is TH_ISO15693_Infineon)
+                    {
+                        if ((ic[4] == 'B' && ic[5] == '0') || (ic[4] == 'B' && ic[5] == '1'))
+                        {
+                           myIc = new NLM0010();
+                        }
+                        else if ((ic[4] == 'B' && ic[5] == '8') || (ic[4] == 'B' && ic[5] == '9'))
+                        {
+                            myIc = new NLM0011();
+                        }
+                        else
+                        {
+                            myIc = new ICUNKNOWN();
+                        }
+                    }
+                    else
+                    {
+                        myIc = new ICUNKNOWN();
+                    }
+
+                    if (myIc != null)
+                    {
+                        myIc.NfcTag = th;
+                        myIc.Uuid = th.GetIDD();
+
+                        Device dev = new Device(Ea, myIc);
+                        // Unknown ICs are still returned, marked incorrect, so callers can report
+                        // them rather than skip them.
+                        if (dev.Ic is ICUNKNOWN)
+                        {
+                            dev.State = Device.States.incorrect;
+                        }
+                        else
+                        {
+                            dev.State = Device.States.unresolved;
+                        }
+                        deviceList.Add(dev);
+                    }
+                }
+
+                return deviceList;
+            }
+            catch (OBID.FedmException ex)
+            {
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory exception (HResult: " + ex.HResult + "), " + ex.Message);
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory exception (ErrorCode: " + ex.Errorcode + "), " + ex.Message);
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory Last reader error : (" + ScomDevice.Reader.GetLastError() + ") " + ScomDevice.Reader.GetReaderImpl().GetErrorText(ScomDevice.Reader.GetLastError()));
+
+                return deviceList;
+            }
+            catch (FEDM.Core.FeException)
+            {
+                return deviceList;
+            }
+        }
+    }
+    #endregion
+}

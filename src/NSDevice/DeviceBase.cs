@@ -1,0 +1,67 @@
+using mset.NSEventAggregator;
+using mset.NSViewModelBase;
+using Prism.Events;
+using System;
+
+namespace mset.NSDevice
+{
+    /// <summary>
+    /// Base for the per-type device descriptions that DeviceBaseFactory finds by name. Concrete
+    /// types give the memory geometry.
+    /// </summary>
+    public abstract class DeviceBase : ViewModelBase
+    {
+        public DeviceBase()
+        {
+            Ea = MyEa.Instance;
+        }
+
+        public abstract int GetMemoryBlockSize();
+        public abstract int GetMemorySizeInBlocks();
+
+        public IEventAggregator Ea { get; set; }
+
+        private string _name;
+        public string Name
+        {
+            get => _name;
+
+            set
+            {
+                _name = value;
+                NotifyPropertyChanged("Name");
+            }
+        }
+
+        public int GetVersion()
+        {
+            var className = this.ClassName;
+            var idx = className.LastIndexOf("V");
+
+            var verNumString = className.Substring(idx, className.Length - idx);
+            int num;
+            if (int.TryParse(verNumString, out num))
+            {
+                return num;
+            }
+            else return 0;
+        }
+
+        public string ClassName { get { return GetType().Name; } }
+
+        /// <summary>
+        /// Cuts at the last 'V', so the type name must contain one or Substring throws. Example:
+        /// "NC17V3Base" gives "NC17".
+        /// </summary>
+        public string ClassNameWithoutVersion
+        {
+            get
+            {
+                string type = "V";
+                return ClassName.Substring(0, ClassName.LastIndexOf(type));
+            }
+
+        }
+
+    }
+}

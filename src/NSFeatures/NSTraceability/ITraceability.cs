@@ -1,0 +1,10 @@
+using System;
+
+namespace mset.NSFeatures.NSTraceability
+{
+	interface ITraceability
+	{
+        String GetBatchNumber();
+        String GetSerialNumber();
+	}
+}

@@ -1,0 +1,7 @@
+namespace mset.NSKeysContainer.Model
+{
+	interface IKeyContainerLinstener
+	{
+		void KeyAdded();
+	}
+}

@@ -1,0 +1,9 @@
+namespace mset.NSReport
+{
+    class Report
+    {
+        public Report(string path = null)
+        {
+        }
+    }
+}
