@@ -1,6 +1,3 @@
-using OBID.Reader.DLR;
-using OBID.Reader.DLR.APIDataModel;
-using OBID.Reader.EncryptionEngine;
 using Prism.Events;
 using System;
 using System.Collections.ObjectModel;

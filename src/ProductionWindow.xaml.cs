@@ -1,15 +1,11 @@
 using FluentFTP;
-using Prism.Commands;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.ComponentModel;
-using OBIDISC4NET;
-using OBIDISC4NET_API;
 using System.Windows.Interop;
-using mset.NSCommunication;
 using System.Threading;
 using System.Net.Sockets;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using Prism.Events;
-using Prism;
 
 using System.Windows.Interop;
 using System.Windows;

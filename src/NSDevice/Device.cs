@@ -3,7 +3,6 @@ using mset.NSDevice.NSMemory;
 using System;
 using Prism.Events;
 using mset.NSMemoryIc;
-using mset.NSNotifications.ViewModel;
 using mset.NSViewModelBase;
 using mset.NSEventAggregator;
 

@@ -4,7 +4,6 @@ using mset.NSDevice.NSMemory;
 using mset.NSEventAggregator;
 using mset.Properties;
 using Prism.Events;
-using Prism.Ioc;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -6,7 +6,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-using Prism.Regions;
 using System.Windows.Controls;
 using System.Globalization;
 using mset.NSComInterface.Nfc.Tasks;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 
 using Prism.Events;
-using Prism.Regions;
 using mset.NSDevice;
-using OBID.RFID.Readers.ID_ENGINE_ISC;
-using OBID.SC;
 using mset.NSComInterface;
 using mset.NSEventAggregator;
 using FEDM.Core.TagHandler;

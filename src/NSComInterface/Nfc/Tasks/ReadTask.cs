@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 
 using Prism.Events;
-using Prism.Regions;
 
 using mset.NSDevice;
 using mset.NSComInterface.Nfc.NfcOperations;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 
 using Prism.Events;
-using Prism.Regions;
 
 using mset.NSComInterface.Nfc.NfcOperations;
 using mset.NSComInterface.Nfc.Workers;
@@ -12,8 +11,6 @@ using mset.NSDevice;
 using mset.NSEventAggregator;
 using mset.Properties;
 using OBID;
-using OBID.SC;
-using OBID.RFID.Readers.ID_ENGINE_ISC;
 using FEDM.Core.TagHandler;
 using mset.NSComInterface;
 using mset.NSMemoryIc;

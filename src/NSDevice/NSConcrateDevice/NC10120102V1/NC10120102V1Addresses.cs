@@ -1,6 +1,3 @@
-using mset.Exceptions;
-using mset.ExceptionsExt;
-using mset.SettingsEntities;
 
 namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
 {

@@ -1,7 +1,3 @@
-using mset.ExceptionsExt;
-using mset.SettingsEntities;
-using static mset.NSDevice.NSConcrateDevice.Transaction;
-using mset.Exceptions;
 using static mset.NSDevice.NSConcrateDevice.NC10120102V1.NC10120102V1Addresses;
 using mset.NSDevice.NSConcrateDevice;
 

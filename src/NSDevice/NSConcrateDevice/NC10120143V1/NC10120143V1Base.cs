@@ -1,4 +1,3 @@
-using mset.NSModelManagers;
 
 namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
 {
