@@ -200,7 +200,7 @@ namespace mset.NSDevice
 
         public IEnumerator GetEnumerator()
         {
-            return MyDevices.GetEnumerator();
+            return ((IEnumerable)MyDevices).GetEnumerator();
         }
         /// <summary>
         /// For generating report.

@@ -1,5 +1,3 @@
-using mset.NSModelManagers;
-using mset.NSUtility;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -25,6 +23,13 @@ namespace mset.NSDevice.NSFeatureSummary
         /// Nothing is copied; the summary only lists other features.
         /// </summary>
         public override void Copy(NSDevice.DeviceFeatures source)
+        {
+        }
+
+        /// <summary>
+        /// Nothing is read; the export is an empty element.
+        /// </summary>
+        public override void ImportFromXml(XElement xml)
         {
         }
 

@@ -36,6 +36,10 @@ namespace mset.NSDevice.NSMemory
             }
         }
 
+        public Block(int address, byte b0, byte b1, byte b2, byte b3) : this(address, new byte[] { b0, b1, b2, b3 })
+        {
+        }
+
         /// <summary>
         /// //Create instance of block accordnig memory block size. Fill data by zeros.
         /// </summary>

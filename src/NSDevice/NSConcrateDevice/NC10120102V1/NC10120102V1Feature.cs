@@ -341,6 +341,13 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
 
         #region AOC
 
+        public bool IsAOCInitialized()
+        {
+            return memory.ContainsAddress(NC10120102V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120102V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120102V1Addresses.DUTY_CYCLE_IMAX_ADDR);
+        }
+
         /// <summary>
         /// AOC is always reported as enabled, independent of memory.
         /// </summary>

@@ -333,6 +333,13 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             mask = 0;
         }
 
+        public bool IsAOCInitialized()
+        {
+            return memory.ContainsAddress(NC10120103V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120103V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120103V1Addresses.DUTY_CYCLE_IMAX_ADDR);
+        }
+
         public bool IsAOCEnable()
         {
             return true;

@@ -359,6 +359,13 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
 
         #endregion AOCFeatureBase
 
+        public bool IsAOCInitialized()
+        {
+            return memory.ContainsAddress(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120123V1Addresses.PWM1_CONTROL_ADDR);
+        }
+
         public bool IsAOCEnable()
         {
             return true;

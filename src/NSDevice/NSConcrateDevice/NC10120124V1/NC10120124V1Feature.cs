@@ -368,7 +368,9 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
 
         public bool IsAOCInitialized()
         {
-            throw new NotImplementedException();
+            return memory.ContainsAddress(NC10120124V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120124V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR)
+                   && memory.ContainsAddress(NC10120124V1Addresses.PWM1_CONTROL_ADDR);
         }
 
         public List<int> GetAOCAddresses()

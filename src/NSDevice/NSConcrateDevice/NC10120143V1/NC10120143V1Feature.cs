@@ -3,7 +3,6 @@ using mset.NSDevice.NSMemory;
 using mset.NSEventAggregator;
 using mset.NSFeatures;
 using mset.NSFeatures.NSAocV1;
-using mset.NSFeatures.NSAocV2;
 using mset.NSFeatures.NSTraceability;
 using mset.NSTools;
 using System;
@@ -318,6 +317,13 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
       address = 0;
       offset = 0;
       mask = 0;
+    }
+
+    public bool IsAOCInitialized()
+    {
+      return memory.ContainsAddress(NC10120143V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR)
+             && memory.ContainsAddress(NC10120143V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR)
+             && memory.ContainsAddress(NC10120143V1Addresses.PWM1_CONTROL_ADDR);
     }
 
     public bool IsAOCEnable()
