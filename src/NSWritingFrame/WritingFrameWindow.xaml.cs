@@ -39,6 +39,21 @@ namespace mset.NSWritingFrame
             var vm = DataContext as WritingFrameModel;
             vm.AbortCommandExecute(null);
         }
+        /// <summary>
+        /// Asks how many drivers the batch holds; 0 means no limit.
+        /// </summary>
+        private void QuantityButton_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = (WritingFrameModel)DataContext;
+            var dialog = new BatchQuantityDialog(vm.HowManyToWrite) { Owner = this };
+            dialog.ShowDialog();
+            if (dialog.IsConfirm)
+            {
+                vm.HowManyToWrite = dialog.Quantity;
+                vm.NotifyPropertyChanged("Programed");
+            }
+        }
+
         private void DevicesList_SourceUpdated(object sender, DataTransferEventArgs e)
         {
         }
