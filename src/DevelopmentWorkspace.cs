@@ -107,6 +107,7 @@ namespace mset
             CreateSelectInterfaceCommand();
             CreatePolishCommand(); 
             CreateEnglishCommand();
+            CreateRussianCommand();
             CreateEditKeysCommand();
             CreateAboutCommand();
             CreateChangesCommand();
@@ -412,6 +413,7 @@ namespace mset
         private void MemoryChangedEventMethod(NSDevice.NSMemory.Memory mem)
         {
             UpdateTitle();
+            MemoryChangedEventMethod();
         }
 
         private void WriteRequireChangedEventMethod(string s)
@@ -423,7 +425,7 @@ namespace mset
 
         /// <summary>
         /// The subscription above binds to the overload taking a Memory argument, which updates the
-        /// title. This parameterless overload refreshes the memory view.
+        /// title and calls this parameterless overload to refresh the memory view.
         /// </summary>
         private void MemoryChangedEventMethod()
         {
@@ -603,6 +605,7 @@ namespace mset
 
             NotifyPropertyChanged("Features");
             NotifyPropertyChanged("SourceDevice");
+            MemoryChangedEventMethod();
         }
 
         public bool NoFeatureForProgramVisible
@@ -715,7 +718,7 @@ namespace mset
         public ICommand LoadFeaturesCommand { get; internal set; }
         bool CanLoadFeaturesCommand(object obj)
         {
-            return MyProject.SourceDevice == null;
+            return MyProject.SourceDevice != null;
         }
         void CreateLoadFeaturesCommand()
         {
@@ -735,7 +738,7 @@ namespace mset
                 bool? result = openFileDialog.ShowDialog();
                 if (result == false)
                     return;
-                MyProject.Load(openFileDialog.FileName);
+                new NSConfigXml.ConfigFileProcessor(this.Ea).LoadConfig(openFileDialog.FileName, this.MyProject.SourceDevice);
                 this.MyProject.SourceDevice.Features.UpdateFromModel();
             }
         }
@@ -747,7 +750,7 @@ namespace mset
         public ICommand SaveFeaturesCommand { get; internal set; }
         bool CanSaveFeaturesCommand(object obj)
         {
-            return MyProject.SourceDevice == null;
+            return MyProject.SourceDevice != null;
         }
         void CreateSaveFeaturesCommand()
         {
@@ -1327,7 +1330,7 @@ namespace mset
             string manulaPath = Path.Combine(directory, "manual", "mset_manual_pl.pdf");
             if (File.Exists(manulaPath))
             {
-                System.Diagnostics.Process.Start(manulaPath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manulaPath) { UseShellExecute = true });
             }
         }
 
@@ -1351,7 +1354,7 @@ namespace mset
             string manulaPath = Path.Combine(directory, "manual", "mset_manual_en.pdf");
             if (File.Exists(manulaPath))
             {
-                System.Diagnostics.Process.Start(manulaPath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manulaPath) { UseShellExecute = true });
             }
         }
 

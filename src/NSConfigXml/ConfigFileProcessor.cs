@@ -75,7 +75,7 @@ namespace mset.NSConfigXml
                 int.TryParse(ncVersionAttr.Value, out ncVersion);
             }
 
-            device = new Device(Ea, nc, ncVersionAttr.Value);
+            device = new Device(Ea, nc, ncVersion.ToString());
 
             device.Features = DeviceFeatureFactory.Get(device);
 

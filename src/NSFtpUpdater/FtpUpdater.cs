@@ -332,7 +332,7 @@ namespace mset.NSFtpUpdater
 				p.StartInfo.FileName = "setup" + System.IO.Path.DirectorySeparatorChar + newestFile;
 				p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				p.Start();
-				System.Windows.Application.Current.MainWindow.Close();
+				System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Application.Current.MainWindow.Close());
 			}
 			Disconnect();
 

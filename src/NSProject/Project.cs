@@ -24,9 +24,9 @@ namespace mset.NSProject
 			string toReplase = "\"M\"\\a/ry/ h**ad:>> a\\/:*?\"| li*tt|le|| la\"mb.?";
 			
 			string name = Name;
-			foreach(char letter in name)
+			foreach(char letter in toReplase)
 			{
-				toReplase = toReplase.Replace(letter.ToString(), "");
+				name = name.Replace(letter.ToString(), "");
 			}
 			return name;
 		}

@@ -177,7 +177,7 @@ namespace mset.NSReport
 			string pathToHtmlFile = Path.Combine(reportsDirectory, safeFileName + ".html");
 			string htmlContent = htmlString;
 			File.WriteAllText(pathToHtmlFile, htmlContent);
-			Process.Start(pathToHtmlFile);
+			Process.Start(new ProcessStartInfo(pathToHtmlFile) { UseShellExecute = true });
 		}
 
 		public static bool AnyExists()

@@ -107,7 +107,7 @@ namespace mset.NSComInterface.Nfc.Tasks
                 {
                     StopWorker();
                     listener?.WriteTaskMemoryFailed();
-                    listener?.WriteTaskFailMessage(Resources.NFCReaderError);
+                    listener?.WriteTaskFailMessage("NFCReaderError");
 
                     return;
                 }
@@ -373,8 +373,8 @@ namespace mset.NSComInterface.Nfc.Tasks
                             {
                                 dev.InvalidCrcCounter = 0;
                                 dev.State = Device.States.fix;
-                                break;
                             }
+                            break;
                         }
 
                         Ea.GetEvent<ErrorLogEvent>().Publish("[" + dev.Uuid + "] is in programmed state");
@@ -440,10 +440,9 @@ namespace mset.NSComInterface.Nfc.Tasks
                             else
                             {
                                 dev.State = Device.States.broken;
+                                Ea.GetEvent<ErrorLogEvent>().Publish("[" + dev.Uuid + "] is in broken state. No restore file");
+                                return dev;
                             }
-                            Ea.GetEvent<ErrorLogEvent>().Publish("[" + dev.Uuid + "] is in broken state. No restore file");
-                            
-                            return dev;
                         }
                         break;
 

@@ -78,7 +78,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
 
                 // Only the bits selected by this mask are kept before the lot's low nibble is
                 // merged into the upper half of byte 0. Bits 28-31 of lot are not stored.
-                k &= NC10120102V1Addresses.SERIAL_NUMBER_B0_MSK;
+                k &= NC10120102V1Addresses.SERIAL_NUMBER_B2_MSK;
                 k |= ((lot & 0x0F) << 4);
                 block32.SetByte((byte)k, 0);
                 block32.SetByte((byte)(lot >> 4), 1);
@@ -119,8 +119,8 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
                 k &= NC10120102V1Addresses.LOT_NUMBER_B0_MSK;
                 k |= ((serial >> 16) & 0x0F);
                 block32.SetByte((byte)(k & 0xFF), 0);
-                block322.SetByte((byte)((serial >> 8) & 0xFF), 2);
-                block322.SetByte((byte)(serial & 0xFF), 3);
+                block322.SetByte((byte)((serial >> 8) & 0xFF), 3);
+                block322.SetByte((byte)(serial & 0xFF), 2);
                 // Both blocks were changed, so both are written back.
                 this.memory.SetMemory(block32);
                 this.memory.SetMemory(block322);

@@ -76,7 +76,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                 Block b = memory.GetRegister(NC10120103V1Addresses.LOT_NUMBER_B0_ADDR);
                 int val = (int)b.GetByte(NC10120103V1Addresses.LOT_NUMBER_B0_OFFSET);
 
-                val &= NC10120103V1Addresses.SERIAL_NUMBER_B0_MSK;
+                val &= NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK;
                 // The masked bits of byte 0 are kept, and lot bits 0-3 go into its upper nibble.
                 // Bits above 27 are lost.
                 val |= ((lot & 0xF) << 4);
@@ -123,8 +123,8 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                 bin |= ((serial >> 16) & 0x0F);
 
                 bb.SetByte((byte)(bin & 0xFF), 0);
-                bl.SetByte((byte)((serial >> 8) & 0xFF), 2);
-                bl.SetByte((byte)(serial & 0xFF), 3);
+                bl.SetByte((byte)((serial >> 8) & 0xFF), 3);
+                bl.SetByte((byte)(serial & 0xFF), 2);
 
                 memory.SetMemory(bb);
                 memory.SetMemory(bl);
@@ -834,7 +834,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             memory.SetMemory(new Block(7, new byte[4] { 0xF3, 0x00, 0xD2, 0x08 }));
             memory.SetMemory(new Block(6, new byte[4] { 0x9F, 0x02, 0x00, 0x00 }));
             memory.SetMemory(new Block(5, new byte[4]));
-            memory.SetMemory(new Block(4, new byte[4] { 0xC1, 0x74, 0x4D, 0x13 }));
+            memory.SetMemory(new Block(4, new byte[4] { 0xE1, 0x74, 0x4D, 0x13 }));
             memory.SetMemory(new Block(3, new byte[4]));
             memory.SetMemory(new Block(2, new byte[4] { 0xF0, 0xF1, 0xF2, 0xF3 }));
             memory.SetMemory(new Block(1, new byte[4] { 0xF4, 0xF5, 0xF6, 0xF7 }));

@@ -770,7 +770,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
                 case "IAuth":
                     return true;
 
-                case "ITracability":
+                case "ITraceability":
                     return false;
 
                 case "IAocV1":
@@ -788,7 +788,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
                 case "IAuth":
                     return new List<int>() { NC10120123V1Addresses.BIT_FIELD_ADDR, NC10120123V1Addresses.AUTH_LEVEL_1_B0_ADDR, NC10120123V1Addresses.AUTH_LEVEL_3_B0_ADDR };
 
-                case "ITracability":
+                case "ITraceability":
                     return new List<int>() { NC10120123V1Addresses.LOT_NUMBER_B0_ADDR, NC10120123V1Addresses.SERIAL_NUMBER_B0_ADDR };
 
                 // IAocV1 reads the calibration blocks but writes only the PWM block.
@@ -807,7 +807,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
                 case "IAuth":
                     return new List<int>() { NC10120123V1Addresses.BIT_FIELD_ADDR, NC10120123V1Addresses.AUTH_LEVEL_1_B0_ADDR, NC10120123V1Addresses.AUTH_LEVEL_3_B0_ADDR };
 
-                case "ITracability":
+                case "ITraceability":
                     return new List<int>() { NC10120123V1Addresses.LOT_NUMBER_B0_ADDR, NC10120123V1Addresses.SERIAL_NUMBER_B0_ADDR };
 
                 case "IAocV1":
@@ -831,15 +831,15 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
         }
 
         /// <summary>
-        /// Copying proceeds whenever the backup CRC block is present. Only blocks 3–5 are restored
-        /// from 0x23–0x25; blocks 0–2 are left as they are.
+        /// Copying proceeds only when the backup CRC block is present and matches the backup data.
+        /// Only blocks 3–5 are restored from 0x23–0x25; blocks 0–2 are left as they are.
         /// </summary>
         public override bool RestoreFromBackup()
         {
             bool valid;
             bool crcCheck = CrcChecker.CheckCrc(this.GetCrc(out valid, true), this.GetBackupDataForCrc());
 
-            if (valid)
+            if (valid && crcCheck)
             {
                 List<Tuple<int, int>> registersToCopy = new List<Tuple<int, int>>()
                 {

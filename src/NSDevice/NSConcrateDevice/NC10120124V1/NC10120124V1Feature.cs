@@ -765,7 +765,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
         }
 
         /// <summary>
-        /// "ITracability" is matched as a literal string and must equal exactly the InterfaceName
+        /// "ITraceability" is matched as a literal string and must equal exactly the InterfaceName
         /// the feature reports.
         /// </summary>
         public override bool IsFeatureProtectable(FeatureBase feature)
@@ -774,7 +774,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
             {
                 case nameof(IAuth):
                     return true;
-                case "ITracability":
+                case "ITraceability":
                     return false;
                 case nameof(IAocV1):
                     return true;
@@ -799,7 +799,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
                         NC10120124V1Addresses.AUTH_LEVEL_1_B0_ADDR,
                         NC10120124V1Addresses.AUTH_LEVEL_3_B0_ADDR
                     };
-                case "ITracability":
+                case "ITraceability":
                     return new List<int>
                     {
                         NC10120124V1Addresses.LOT_NUMBER_B0_ADDR,
@@ -828,7 +828,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
                         NC10120124V1Addresses.AUTH_LEVEL_1_B0_ADDR,
                         NC10120124V1Addresses.AUTH_LEVEL_3_B0_ADDR
                     };
-                case "ITracability":
+                case "ITraceability":
                     return new List<int>
                     {
                         NC10120124V1Addresses.LOT_NUMBER_B0_ADDR,
@@ -917,9 +917,9 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120124V1
         public override bool RestoreFromBackup()
         {
             bool b;
-            CrcChecker.CheckCrc(GetCrc(out b, true), GetBackupDataForCrc());
+            bool crcMatches = CrcChecker.CheckCrc(GetCrc(out b, true), GetBackupDataForCrc());
 
-            if (b)
+            if (b && crcMatches)
             {
                 // Only blocks 0x03-0x05 are copied back, so blocks 0x00-0x02 keep their current
                 // lot, serial and calibration contents. Block 0x03 includes the CRC byte, so the

@@ -75,11 +75,11 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120129V1
             {
                 Block reg = memory.GetRegister(NC10120129V1Addresses.LOT_NUMBER_B0_ADDR);
 
-                // Byte 0 is shared with other bits. Those kept by SERIAL_NUMBER_B0_MSK survive,
+                // Byte 0 is shared with other bits. Those kept by SERIAL_NUMBER_B2_MSK survive,
                 // and the lot's low four bits go into the upper nibble. Bits of lot above 27 are
                 // lost in the byte casts.
                 int preB0 = reg.GetByte(NC10120129V1Addresses.LOT_NUMBER_B0_OFFSET);
-                preB0 &= NC10120129V1Addresses.SERIAL_NUMBER_B0_MSK;
+                preB0 &= NC10120129V1Addresses.SERIAL_NUMBER_B2_MSK;
                 preB0 |= (lot & 0x0F) << 4;
 
                 reg.SetByte((byte)(preB0), 0x0);
@@ -130,8 +130,8 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120129V1
 
                 regB2.SetByte((byte)(preB2 & 0xFF), 0x0);
 
-                regB0.SetByte((byte)((serial >> 8) & 0xFF), 0x2);
-                regB0.SetByte((byte)(serial & 0xFF), 0x3);
+                regB0.SetByte((byte)((serial >> 8) & 0xFF), 0x3);
+                regB0.SetByte((byte)(serial & 0xFF), 0x2);
 
                 memory.SetMemory(regB2);
                 memory.SetMemory(regB0);
@@ -1034,7 +1034,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120129V1
             switch (feature.ClassName)
             {
                 case "Auth": return new List<int>() { NC10120129V1Addresses.BIT_FIELD_ADDR, NC10120129V1Addresses.AUTH_LEVEL_1_B0_ADDR };
-                case "Tracability": return new List<int>() { NC10120129V1Addresses.LOT_NUMBER_B0_ADDR, NC10120129V1Addresses.SERIAL_NUMBER_B0_ADDR };
+                case "Traceability": return new List<int>() { NC10120129V1Addresses.LOT_NUMBER_B0_ADDR, NC10120129V1Addresses.SERIAL_NUMBER_B0_ADDR };
                 case "AocV1": return new List<int>() { NC10120129V1Addresses.PWM_PERIOD_IMAX_ADDR, NC10120129V1Addresses.DUTY_CYCLE_IMAX_ADDR };
                 case "OnOffCountV1": return new List<int>() { NC10120129V1Addresses.ON_OFF_COUNT_ADDR };
                 case "TimeOperationV1": return new List<int>() { NC10120129V1Addresses.OPERATING_TIME_ADDR, NC10120129V1Addresses.ON_OFF_COUNT_ADDR };

@@ -67,7 +67,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
         int b = register.GetByte(NC10120143V1Addresses.LOT_NUMBER_B0_OFFSET);
         // Byte 0 is read, masked and rewritten, so the bits the mask keeps retain their stored
         // value. Lot bits 0–3 go into the high nibble, and bits above 27 are dropped.
-        b &= NC10120143V1Addresses.SERIAL_NUMBER_B0_MSK;
+        b &= NC10120143V1Addresses.SERIAL_NUMBER_B2_MSK;
         b |= (lot & 0x0F) << 4;
         register.SetByte((byte)b, 0);
         register.SetByte((byte)(lot >> 4), 1);
@@ -106,14 +106,14 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
         Block regB0 = memory.GetRegister(NC10120143V1Addresses.SERIAL_NUMBER_B0_ADDR);
 
         // Byte 0 of regB2 is shared: its masked bits are kept, and serial bits 16–19 are ORed into
-        // its low nibble. Example: 0x5ABCD writes nibble 0x5 there, 0xAB to regB0 offset 2 and
-        // 0xCD to offset 3. Bits above 19 are dropped.
+        // its low nibble. Example: 0x5ABCD writes nibble 0x5 there, 0xAB to regB0 offset 3 and
+        // 0xCD to offset 2. Bits above 19 are dropped.
         int b = regB2.GetByte(NC10120143V1Addresses.SERIAL_NUMBER_B2_OFFSET);
         b &= NC10120143V1Addresses.LOT_NUMBER_B0_MSK;
         b |= (serial >> 16) & 0x0F;
         regB2.SetByte((byte)(b & 0xFF), 0);
-        regB0.SetByte((byte)(serial >> 8 & 0xFF), 2);
-        regB0.SetByte((byte)(serial & 0xFF), 3);
+        regB0.SetByte((byte)(serial >> 8 & 0xFF), 3);
+        regB0.SetByte((byte)(serial & 0xFF), 2);
         memory.SetMemory(regB2);
         memory.SetMemory(regB0);
       }
@@ -709,14 +709,14 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
       memory.SetMemory(new Block(0x23, new byte[] { 0x00, 0x00, 0x5A, 0x05 }));
       memory.SetMemory(new Block(0x22, new byte[] { 0x46, 0x02, 0x00, 0x00 }));
       memory.SetMemory(new Block(0x21, new byte[] { 0x00, 0x00, 0x00, 0x00 }));
-      memory.SetMemory(new Block(0x20, new byte[] { 0x61, 0x77, 0x4D, 0x13 }));
+      memory.SetMemory(new Block(0x20, new byte[] { 0xE1, 0x79, 0x4D, 0x13 }));
 
       memory.SetMemory(new Block(0x05, new byte[] { 0x00, 0x00, 0x00, 0x00 }));
       memory.SetMemory(new Block(0x04, new byte[] { 0x00, 0x00, 0x00, 0x00 }));
       memory.SetMemory(new Block(0x03, new byte[] { 0x00, 0x00, 0x5A, 0x05 }));
       memory.SetMemory(new Block(0x02, new byte[] { 0x46, 0x02, 0x00, 0x00 }));
       memory.SetMemory(new Block(0x01, new byte[] { 0x00, 0x00, 0x00, 0x00 }));
-      memory.SetMemory(new Block(0x00, new byte[] { 0x61, 0x77, 0x4D, 0x13 }));
+      memory.SetMemory(new Block(0x00, new byte[] { 0xE1, 0x79, 0x4D, 0x13 }));
 
       // This must run after every block is set, because GetDataForCrc returns null while any
       // checksummed block is missing.
@@ -734,7 +734,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
       {
         case "IAuth":
           return true;
-        case "ITracability":
+        case "ITraceability":
           return false;
         case "IAocV1":
           return true;
@@ -752,7 +752,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
             NC10120143V1Addresses.BIT_FIELD_ADDR,
             NC10120143V1Addresses.AUTH_LEVEL_1_B0_ADDR,
             NC10120143V1Addresses.AUTH_LEVEL_3_B0_ADDR };
-        case "ITracability":
+        case "ITraceability":
           return new List<int>() {
             NC10120143V1Addresses.LOT_NUMBER_B0_ADDR,
             NC10120143V1Addresses.SERIAL_NUMBER_B0_ADDR
@@ -778,7 +778,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120143V1
             NC10120143V1Addresses.BIT_FIELD_ADDR,
             NC10120143V1Addresses.AUTH_LEVEL_1_B0_ADDR,
             NC10120143V1Addresses.AUTH_LEVEL_3_B0_ADDR};
-        case "ITracability":
+        case "ITraceability":
           return new List<int>() {
             NC10120143V1Addresses.LOT_NUMBER_B0_ADDR,
             NC10120143V1Addresses.SERIAL_NUMBER_B0_ADDR
