@@ -15,6 +15,22 @@ namespace mset.NSMemoryIc
         /// </summary>
         protected abstract Dictionary<int, int[]> Guards { get; }
 
+        /// <summary>
+        /// Every IC here has 4-byte blocks.
+        /// </summary>
+        public override uint GetBlockSize()
+        {
+            return 4;
+        }
+
+        /// <summary>
+        /// The driver header fills one block.
+        /// </summary>
+        public override uint GetHeaderSize(bool inBlocks)
+        {
+            return inBlocks ? 1 : GetBlockSize();
+        }
+
         public override void ResetSession()
         {
             openSessions.Clear();

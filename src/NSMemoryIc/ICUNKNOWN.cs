@@ -16,11 +16,6 @@ namespace mset.NSMemoryIc
             return 0;
         }
 
-        public override uint GetBlockSize()
-        {
-            return 4;
-        }
-
         public override uint GetHeaderAddress()
         {
             return 0;

@@ -24,19 +24,9 @@ namespace mset.NSMemoryIc
             return 13 * GetBlockSize();
         }
 
-        public override uint GetBlockSize()
-        {
-            return 4;
-        }
-
         public override uint GetHeaderAddress()
         {
             return 0x04;
-        }
-
-        public override uint GetHeaderSize(bool inBlocks)
-        {
-            return inBlocks ? 1 : GetBlockSize();
         }
 
         public override uint GetFirstUserDataBlockAddress()

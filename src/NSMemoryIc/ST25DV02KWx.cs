@@ -17,19 +17,9 @@ namespace mset.NSMemoryIc
             return 256 * GetBlockSize();
         }
 
-        public override uint GetBlockSize()
-        {
-            return 4;
-        }
-
         public override uint GetHeaderAddress()
         {
             return 0x00;
-        }
-
-        public override uint GetHeaderSize(bool inBlocks)
-        {
-            return inBlocks ? 1 : GetBlockSize();
         }
 
         public override uint GetFirstUserDataBlockAddress()
