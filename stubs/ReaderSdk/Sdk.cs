@@ -56,12 +56,7 @@ namespace OBID
         /// <summary>0x69 resets the RF field; 0x6A switches it as the last SetData says.</summary>
         public void SendProtocol(byte command)
         {
-            var reader = module.Sim;
-            if (reader == null || !reader.Plugged)
-            {
-                module.LastError = ReaderGone;
-                throw new FedmException(ReaderGone, GetErrorText(ReaderGone));
-            }
+            var reader = module.ReachableReader();
             if (command == 0x69 || command == 0x6A)
                 reader.ResetField();
             module.LastError = 0;
@@ -140,6 +135,17 @@ namespace FEDM.Core
 
         public void RfReset() => impl.SendProtocol(0x69);
 
+        /// <summary>The connected reader, or FedmException when it is gone.</summary>
+        internal SimulatedReader ReachableReader()
+        {
+            if (Sim == null || !Sim.Plugged)
+            {
+                LastError = OBID.FedmIscReader.ReaderGone;
+                throw new OBID.FedmException(LastError, GetStatusText(LastError));
+            }
+            return Sim;
+        }
+
         public class ReaderInfo
         {
             private readonly long deviceId;
@@ -180,12 +186,7 @@ namespace FEDM.Core
             /// <summary>The tags in the field, keyed by UID, each with the handler its UID selects.</summary>
             public Dictionary<string, TagHandler.TH_Base> Inventory(bool all, byte mode, byte antennas)
             {
-                var reader = module.Sim;
-                if (reader == null || !reader.Plugged)
-                {
-                    module.LastError = OBID.FedmIscReader.ReaderGone;
-                    throw new OBID.FedmException(module.LastError, module.GetStatusText(module.LastError));
-                }
+                var reader = module.ReachableReader();
                 var table = new Dictionary<string, TagHandler.TH_Base>();
                 foreach (var tag in reader.Tags())
                 {
@@ -293,6 +294,8 @@ namespace FEDM.Core.TagHandler
 
         public string GetIDD() => tag.Uid;
 
+        protected bool InField() => module.Sim != null && module.Sim.InField(tag);
+
         public byte GetLastISOErrorCode() => lastIsoError;
 
         public TH_Base GetTagHandlerImpl() => this;
@@ -304,7 +307,7 @@ namespace FEDM.Core.TagHandler
         protected uint Check(uint first, uint count)
         {
             lastIsoError = 0;
-            if (module.Sim == null || !module.Sim.InField(tag))
+            if (!InField())
                 lastIsoError = (byte)NoTag;
             else if (Enumerable.Range(0, (int)count).Any(i => !tag.Accessible(first + i)))
             {
@@ -326,7 +329,7 @@ namespace FEDM.Core.TagHandler
 
         public uint WriteMultipleBlocks(uint first, uint count, uint blockSize, byte[] data)
         {
-            if (this is TH_ISO15693_Infineon && count == 1 && (first == 0x0C || first == 0x03) && module.Sim != null && module.Sim.InField(tag))
+            if (this is TH_ISO15693_Infineon && count == 1 && (first == 0x0C || first == 0x03) && InField())
                 return tag.Present(first == 0x0C ? 0 : 1, data.Take(4).ToArray()) ? 0 : BlockUnavailable;
             uint status = Check(first, count);
             if (status == 0)
@@ -351,7 +354,7 @@ namespace FEDM.Core.TagHandler
         public int TransparentCommand(byte mode, uint rspBitLen, uint cmdRspDelay, uint eofPulseDelay, byte multiGrids, byte[] reqData, out byte[] rspData)
         {
             rspData = null;
-            if (module.Sim == null || !module.Sim.InField(tag))
+            if (!InField())
                 return (int)NoTag;
             bool presentPassword = this is TH_ISO15693_STM && reqData.Length == 16 && reqData[1] == 0xB3
                 && OBID.FeHexConvert.ByteArrayToHexString(reqData.Skip(3).Take(8).Reverse().ToArray()) == tag.Uid;
