@@ -24,9 +24,9 @@ namespace mset.NSProject
 			string toReplase = "\"M\"\\a/ry/ h**ad:>> a\\/:*?\"| li*tt|le|| la\"mb.?";
 			
 			string name = Name;
-			foreach(char letter in toReplase)
+			foreach(char letter in name)
 			{
-				name = name.Replace(letter.ToString(), "");
+				toReplase = toReplase.Replace(letter.ToString(), "");
 			}
 			return name;
 		}
