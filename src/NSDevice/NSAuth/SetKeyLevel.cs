@@ -55,6 +55,7 @@ namespace mset.NSDevice.NSAuth
                 // This runs even when value is null. UpdateFromModel then returns early and leaves
                 // the previous KeyBytes in place.
                 UpdateFromModel();
+                Backup();
             }
         }
 
@@ -127,8 +128,7 @@ namespace mset.NSDevice.NSAuth
         }
 
         /// <summary>
-        /// Until a key has been written, the backup is the zero-filled buffer from the Model
-        /// setter. A Restore at that point stores a not-set key.
+        /// Writes back the key taken when the Model was set or last written.
         /// </summary>
         public void Restore()
         {          
