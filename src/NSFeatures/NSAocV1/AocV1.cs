@@ -24,8 +24,8 @@ namespace mset.NSFeatures.NSAocV1
         }
 
         /// <summary>
-        /// True while the editor's text box has the focus; the model does not overwrite the value
-        /// being typed.
+        /// True while the editor's text box has the focus; a typed value goes to the model at once,
+        /// and the model does not overwrite the value being typed.
         /// </summary>
         public bool StartEditing { get; set; }
 
@@ -36,6 +36,10 @@ namespace mset.NSFeatures.NSAocV1
             set
             {
                 current = value;
+                if (StartEditing)
+                {
+                    ((IAocV1)Model).SetAOCCurrent(value);
+                }
                 NotifyPropertyChanged("Current");
             }
         }
