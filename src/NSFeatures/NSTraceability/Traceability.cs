@@ -15,38 +15,18 @@ namespace mset.NSFeatures.NSTraceability
             Model = model;
         }
 
-        private string batchNumber;
-        public string BatchNumber
-        {
-            get { return batchNumber; }
-            set
-            {
-                batchNumber = value;
-                NotifyPropertyChanged("BatchNumber");
-            }
-        }
-
-        private string serialNumber;
-        public string SerialNumber
-        {
-            get { return serialNumber; }
-            set
-            {
-                serialNumber = value;
-                NotifyPropertyChanged("SerialNumber");
-            }
-        }
-
         /// <summary>
-        /// The drivers give 0 for a number whose block is not read yet.
+        /// Read from the model when asked; the drivers give 0 for a number whose block is not
+        /// read yet.
         /// </summary>
+        public string BatchNumber => (Model as ITraceability)?.GetBatchNumber();
+
+        public string SerialNumber => (Model as ITraceability)?.GetSerialNumber();
+
         public override void UpdateFromModel()
         {
-            if (Model is ITraceability traceability)
-            {
-                BatchNumber = traceability.GetBatchNumber();
-                SerialNumber = traceability.GetSerialNumber();
-            }
+            NotifyPropertyChanged("BatchNumber");
+            NotifyPropertyChanged("SerialNumber");
         }
 
         public override void Copy(DeviceFeatures source)
