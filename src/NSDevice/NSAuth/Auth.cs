@@ -468,6 +468,11 @@ namespace mset.NSDevice.NSAuth
             NotifyPropertyChanged("KeyLevel1Enabled");
             NotifyPropertyChanged("KeyLevel2Enabled");
             NotifyPropertyChanged("KeyLevel3Enabled");
+
+            NotifyPropertyChanged("KeyLevel1ViewerText");
+            NotifyPropertyChanged("KeyLevel2ViewerText");
+            NotifyPropertyChanged("KeyLevel3ViewerText");
+            NotifyPropertyChanged("ProtectedFeaturesText");
         }
 
         private void UpdateFeaturesAuthorizationData()
@@ -924,6 +929,7 @@ namespace mset.NSDevice.NSAuth
                 NotifyPropertyChanged("ValidationMessageKeyLevel1");
                 NotifyPropertyChanged("ValidationMessageColorKeyLevel1");
                 NotifyPropertyChanged("DebugKeyLevel1");
+                NotifyPropertyChanged("KeyLevel1ViewerText");
             }
 
             if(IsKeyLevel2)
@@ -933,6 +939,7 @@ namespace mset.NSDevice.NSAuth
                 NotifyPropertyChanged("ValidationMessageKeyLevel2");
                 NotifyPropertyChanged("ValidationMessageColorKeyLevel2");
                 NotifyPropertyChanged("DebugKeyLevel2");
+                NotifyPropertyChanged("KeyLevel2ViewerText");
             }
 
             if(IsKeyLevel3)
@@ -942,9 +949,11 @@ namespace mset.NSDevice.NSAuth
                 NotifyPropertyChanged("ValidationMessageKeyLevel3");
                 NotifyPropertyChanged("ValidationMessageColorKeyLevel3");
                 NotifyPropertyChanged("DebugKeyLevel3");
+                NotifyPropertyChanged("KeyLevel3ViewerText");
             }
 
             NotifyPropertyChanged("WriteRequire");
+            NotifyPropertyChanged("ProtectedFeaturesText");
         }
 
         /// <summary>
