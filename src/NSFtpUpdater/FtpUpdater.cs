@@ -48,7 +48,7 @@ namespace mset.NSFtpUpdater
 		/// FTP Connection variables
 		/// </summary>
 		private FtpClient ftp = new FtpClient();
-		private readonly string server = "updates.example";
+		private readonly string server = Environment.GetEnvironmentVariable("MSET_UPDATE_SERVER") ?? "updates.example";
 		private readonly string path = "/mset/";
 		private readonly string login = "anonymous";
 		private readonly string password = "";
@@ -204,6 +204,10 @@ namespace mset.NSFtpUpdater
 				return FtpUpdaterResult.NO_CONNECTED;
 			}
 			catch(System.Net.Sockets.SocketException)
+			{
+				return FtpUpdaterResult.NO_CONNECTED;
+			}
+			catch(AggregateException)
 			{
 				return FtpUpdaterResult.NO_CONNECTED;
 			}
