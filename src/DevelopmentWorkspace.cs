@@ -1250,6 +1250,7 @@ namespace mset
                 Version = this.Version,
             };
             wnd.DataContext = model;
+            wnd.Owner = this.owner;
             wnd.Show();
         }
 
