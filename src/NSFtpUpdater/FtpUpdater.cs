@@ -70,6 +70,8 @@ namespace mset.NSFtpUpdater
 
 		private void OnUpdaterTaskRequestEvent(UpdaterTaskRequestArg arg)
 		{
+			if (backgroundWorker1.IsBusy)
+				return;
 			if(string.IsNullOrEmpty(arg.Token))
 			{
 				activeToken = "";
@@ -78,8 +80,6 @@ namespace mset.NSFtpUpdater
 			{
 				activeToken = arg.Token;
 			}
-			if (backgroundWorker1.IsBusy)
-				return;
 
 			switch(arg.Task)
 			{
@@ -128,6 +128,7 @@ namespace mset.NSFtpUpdater
 				System.IO.FileStream fs = System.IO.File.Create(fileName);
 				fs.Close();
 				changeFileContent = "File is not available";
+				return;
 			}
 
 			using(System.IO.StreamReader file = System.IO.File.OpenText(fileName))
@@ -151,6 +152,10 @@ namespace mset.NSFtpUpdater
 		public FtpUpdaterResult GetChangesFile()
 		{
 			LoadLocalChangesFile();
+			if(Connect() != FtpUpdaterResult.CONNECTED)
+			{
+				return FtpUpdaterResult.NO_CONNECTED;
+			}
 
 			string fileName = "changes.txt";
 			string str = "";
@@ -170,10 +175,10 @@ namespace mset.NSFtpUpdater
 						Console.WriteLine(s);
 					}
 				}
+				changeFileContent = str;
 			}
 
 			Disconnect();
-            changeFileContent = str;
 			return FtpUpdaterResult.CHANGES_READY;
 		}
 
@@ -281,7 +286,7 @@ namespace mset.NSFtpUpdater
 					{
 						temp[2] = temp[2].Substring(0, temp[2].LastIndexOf("."));
 						Console.Write(", Wersja pliku: " + temp[2]);
-						string numVer = temp[2].Replace(".", string.Empty);
+						string numVer = ProgramVersion.PadParts(temp[2].Substring(0, temp[2].LastIndexOf(".")));
 						int versionNumber;
 						if(int.TryParse (numVer, out versionNumber))
 						{
@@ -296,7 +301,6 @@ namespace mset.NSFtpUpdater
 					}
 				}
 			}
-			newestVersion /= 10;
 
 			bool updateAvailable = false;
 
@@ -343,7 +347,7 @@ namespace mset.NSFtpUpdater
 			files.Clear();
 			files = null;
 
-			return FtpUpdaterResult.UPDATE_READY;
+			return status == FtpStatus.Success ? FtpUpdaterResult.UPDATE_READY : FtpUpdaterResult.NO_UPDATE_AVAILABLE;
 		}
 
 		/// <summary>
@@ -385,6 +389,7 @@ namespace mset.NSFtpUpdater
 			// First, handle the case where an exception was thrown.
 			if(e.Error != null)
 			{
+				_ea.GetEvent<UpdaterStateEvent>().Publish(new UpdaterStateArg{ Token = activeToken, Result = FtpUpdaterResult.NO_CONNECTED });
 			}
 			else if(e.Cancelled)
 			{

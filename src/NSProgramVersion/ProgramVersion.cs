@@ -33,10 +33,18 @@ namespace mset.NSProgramVersion
 			return currVer;
 		}
 
+		/// <summary>
+		/// Joins the parts of a dotted version, each padded to three digits, so that 1.10.0 and 11.0.0 differ.
+		/// </summary>
+		public static string PadParts(string version)
+		{
+			return string.Concat(Array.ConvertAll(version.Split('.'), part => part.PadLeft(3, '0')));
+		}
+
 		public static int GetCurrentVersionAsInt(string digits)
 		{
 			string version = GetCurrentVersion(digits);
-			string ver = version.Replace(".", string.Empty);
+			string ver = PadParts(version);
 			int intVer = 0;
 			if (int.TryParse(ver, out intVer))
 			{
