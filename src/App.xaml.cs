@@ -42,7 +42,7 @@ namespace mset
                 if (System.Linq.Enumerable.Count(args) > 0)
                 {
                     // With three or more entries args[2] is opened as the project; with exactly
-                    // two, args[1] is.
+                    // two, args[1] is, unless it is the "production" keyword.
                     if (args.Length >= 3)
                     {
                         if (!string.IsNullOrEmpty(args[2]))
@@ -52,7 +52,7 @@ namespace mset
                     }
                     else if (args.Length >= 2)
                     {
-                        if (!string.IsNullOrEmpty(args[1]))
+                        if (!string.IsNullOrEmpty(args[1]) && args[1] != "production")
                         {
                             mainWindow.OpenProject(args[1]);
                         }
