@@ -42,6 +42,11 @@ namespace mset.NSReport
 				path = openFileDialog1.FileName;
 				allPaths = openFileDialog1.FileNames;
 			}
+			else
+			{
+				safeFileName = Path.GetFileName(_path);
+				allPaths = new[] { _path };
+			}
 
 			if(allPaths == null) return;
 
