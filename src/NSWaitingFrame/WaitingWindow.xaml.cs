@@ -44,14 +44,15 @@ namespace mset.NSWaitingFrame
                     var app = Application.Current;
                     var mainWindow = app.MainWindow;
                     // Centers the popup over the main window, using the main window's Width/Height
-                    // and this window's actual size.
-                    this.Left = mainWindow.Left + ((mainWindow.Width - this.ActualWidth) / 2);
-                    this.Top = mainWindow.Top + ((mainWindow.Height - this.ActualHeight) / 2);
+                    // and this window's fixed size, which holds before it is first shown.
+                    this.Left = mainWindow.Left + ((mainWindow.Width - this.Width) / 2);
+                    this.Top = mainWindow.Top + ((mainWindow.Height - this.Height) / 2);
                     this.Show();
                 }
                 else if (arg.Dispose)
                 {
                     this.canClose = true;
+                    Ea.GetEvent<WaitingWindowEvent>().Unsubscribe(this.WaitingWindowEventMethod);
                     this.Close();
                 }
                 else
@@ -69,8 +70,9 @@ namespace mset.NSWaitingFrame
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Closing a visible popup, for example from the title bar, counts as an abort.
-            if (this.IsVisible) {
+            // Closing a visible popup, for example from the title bar, counts as an abort; a
+            // Dispose message does not.
+            if (this.IsVisible && !this.canClose) {
                 Abort();
             }
             e.Cancel = !this.canClose;

@@ -64,6 +64,13 @@ namespace Prism.Events
             return subscription.Token;
         }
 
+        public void Unsubscribe(Action<TPayload> subscriber)
+        {
+            lock (subscriptions)
+                subscriptions.RemoveAll(s => s.StaticAction == subscriber
+                    || (s.Target != null && s.Target.Target == subscriber.Target && s.Method == subscriber.Method));
+        }
+
         public void Publish(TPayload payload)
         {
             var receivers = new List<Action<TPayload>>();
