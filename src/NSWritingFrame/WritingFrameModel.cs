@@ -234,6 +234,7 @@ namespace mset.NSWritingFrame
                 writeTask = null;
 
                 _inField = 0;
+                NotifyPropertyChanged("InField");
             }, DispatcherPriority.Render);
         }
 
