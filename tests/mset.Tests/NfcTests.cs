@@ -162,6 +162,10 @@ namespace mset.Tests
 
             Assert.False(NfcReadMemory.Read(MyEa.Instance, comDevice, device, new List<int> { 0x04, 0x00 }));
             Assert.Empty(device.IcMemory.GetMemory());
+            Assert.False(device.Ic.CheckSession(0x00));
+            // The tag holds no password 0, so presenting it is refused as well.
+            Assert.False(NfcReadMemory.Read(MyEa.Instance, comDevice, device, new List<int> { 0x0C }));
+            Assert.False(device.Ic.CheckSession(0x0C));
 
             reader.RemoveTag(NlmUid);
             Assert.False(NfcReadMemory.Read(MyEa.Instance, comDevice, device, new List<int> { 0x04 }));

@@ -21,16 +21,13 @@ namespace mset.NSComInterface.Nfc.Workers
             {
                 case "NLM0010":
                 case "NLM0011":
-                    AuthorizeNLM00xx(ea, iDevice, device, passwordNumber);
-                    break;
+                    return AuthorizeNLM00xx(ea, iDevice, device, passwordNumber);
                 case "ST25DV02KW1":
                 case "ST25DV02KW2":
-                    AuthorizeST25DV02KWx(ea, iDevice, device, passwordNumber);
-                    break;
+                    return AuthorizeST25DV02KWx(ea, iDevice, device, passwordNumber);
                 default:
                     break;
             }
-            // True is returned whatever the per-IC helper reports.
             return true;
         }
 
@@ -74,17 +71,16 @@ namespace mset.NSComInterface.Nfc.Workers
                         ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] WriteMultipleBlocks(firstDataBlock:0x0C, noOfDataBlocks:1, blockSize:" + blockSize + ", data:[" + paramString + "])");
                         uint status = device.Ic.NfcTag.WriteMultipleBlocks(0x0C, 1, blockSize, bytes4);
                         ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] WriteMultipleBlocks status: " + status);
-                        // The session is marked open before the status is checked. A nonzero
-                        // status only adds reader diagnostics, and the method still returns true.
-                        device.Ic.OpenSession(0);
-
+                        // A nonzero status adds reader diagnostics and leaves the session closed.
                         if (status != 0)
                         {
                             ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] Last reader error : (" + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetLastError() + ") " + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetErrorText(device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetLastError()));
                             ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] ISO error code: " + device.Ic.NfcTag.GetLastISOErrorCode() + ", " + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetErrorText((int)device.Ic.NfcTag.GetLastISOErrorCode()));
                             ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] Last error DB address: " + device.Ic.NfcTag.GetTagHandlerImpl().GetLastErrorDBAddress() + ", " + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetErrorText((int)device.Ic.NfcTag.GetTagHandlerImpl().GetLastErrorDBAddress()));
+                            return false;
                         }
 
+                        device.Ic.OpenSession(0);
                         return true;
                     }
                     catch (FEDM.Core.FeException exception)
@@ -102,7 +98,11 @@ namespace mset.NSComInterface.Nfc.Workers
                         ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] WriteMultipleBlocks(firstDataBlock:0x03, noOfDataBlocks:1, blockSize:" + blockSize + ", data:[" + paramString + "])");
                         uint status = device.Ic.NfcTag.WriteMultipleBlocks(0x03, 1, blockSize, bytes4);
                         ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] WriteMultipleBlocks status: " + status);
-                        // Here the status is only logged before the session is opened.
+                        // A nonzero status leaves the session closed.
+                        if (status != 0)
+                        {
+                            return false;
+                        }
                         device.Ic.OpenSession(1);
                         return true;
                     }
@@ -129,38 +129,41 @@ namespace mset.NSComInterface.Nfc.Workers
         public static bool AuthorizeST25DV02KWx(IEventAggregator ea, BaseComDevice iDevice, NSDevice.Device device, int passwordNumber)
         {
             byte[] password = PasswordGenerator.Generate(device.Ic.NfcTag.GetIDD());
+            bool presented = false;
 
             switch (passwordNumber)
             {
                 case 0:
-                    ST25DV02KWxPresentPassword(ea, iDevice, device, 0x00, password);
+                    presented = ST25DV02KWxPresentPassword(ea, iDevice, device, 0x00, password);
                     break;
                 case 1:
-                    ST25DV02KWxPresentPassword(ea, iDevice, device, 0x01, password);
+                    presented = ST25DV02KWxPresentPassword(ea, iDevice, device, 0x01, password);
                     break;
                 case 2:
-                    ST25DV02KWxPresentPassword(ea, iDevice, device, 0x02, password);
+                    presented = ST25DV02KWxPresentPassword(ea, iDevice, device, 0x02, password);
                     break;
                 case 3:
-                    ST25DV02KWxPresentPassword(ea, iDevice, device, 0x03, password);
+                    presented = ST25DV02KWxPresentPassword(ea, iDevice, device, 0x03, password);
                     break;
-                // For other numbers nothing is sent, yet OpenSession below still runs with that
-                // number.
+                // For other numbers nothing is sent and no session opens.
                 default:
                     break;
             }
 
-            // The session is opened regardless of the tag's answer, since the presenting helper
-            // reports no result.
-            device.Ic.OpenSession(passwordNumber);
-            return true;
+            // The session opens only when the tag accepted the password.
+            if (presented)
+            {
+                device.Ic.OpenSession(passwordNumber);
+            }
+            return presented;
         }
 
         /// <summary>
-        /// Builds and sends the present-password request. Failures are logged and swallowed, and
-        /// device.NfcException marks them.
+        /// Builds and sends the present-password request. Returns whether the tag accepted it: a
+        /// zero status and a response whose flags byte has no ISO 15693 error flag (0x01).
+        /// Failures are logged, and device.NfcException marks exceptions.
         /// </summary>
-        private static void ST25DV02KWxPresentPassword(IEventAggregator ea, BaseComDevice iDevice, NSDevice.Device device, int passwordNumber, byte[] pass)
+        private static bool ST25DV02KWxPresentPassword(IEventAggregator ea, BaseComDevice iDevice, NSDevice.Device device, int passwordNumber, byte[] pass)
         {
             byte cmd = (byte)0xB3;
             byte mode = (byte)0x01;
@@ -243,6 +246,7 @@ namespace mset.NSComInterface.Nfc.Workers
                     txt2 = OBID.FeHexConvert.ByteArrayToHexString(rspData);
                     ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] TransparentCommand rspData: [" + txt2 + "]");
                 }
+                return status == 0 && rspData != null && rspData.Length > 0 && (rspData[0] & 0x01) == 0;
             }
             catch (OBID.FedmException exception)
             {
@@ -265,6 +269,7 @@ namespace mset.NSComInterface.Nfc.Workers
                 ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] ISO error code: " + device.Ic.NfcTag.GetLastISOErrorCode() + ", " + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetErrorText((int)device.Ic.NfcTag.GetLastISOErrorCode()));
                 ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] Last error DB address: " + device.Ic.NfcTag.GetTagHandlerImpl().GetLastErrorDBAddress() + ", " + device.Ic.NfcTag.GetTagHandlerImpl().GetReader().GetErrorText((int)device.Ic.NfcTag.GetTagHandlerImpl().GetLastErrorDBAddress()));
             }
+            return false;
         }
     }
 }
