@@ -27,7 +27,8 @@ namespace mset.NSConfigXml
         string encryptElementName = "a78320B85";
 
         /// <summary>
-        /// ea may be null. GetDeviceFromConfigFile guards its log call with ?. for that case.
+        /// ea may be null. GetDeviceFromConfigFile and LoadConfig guard their log calls with ?. for
+        /// that case.
         /// </summary>
         public ConfigFileProcessor(IEventAggregator ea)
         {
@@ -97,7 +98,7 @@ namespace mset.NSConfigXml
             }
             catch (Exception e)
             {
-                Ea.GetEvent<ClientLogEvent>().Publish("Configuration file is invalid: " + e.Message);
+                Ea?.GetEvent<ClientLogEvent>().Publish("Configuration file is invalid: " + e.Message);
                 return;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using mset.NSConfigXml;
 using mset.NSDevice;
 using mset.NSDevice.NSMemory;
 using mset.NSDeviceRepository;
@@ -45,6 +46,17 @@ namespace mset.Tests
             DeviceRepository.Instance.Delete(device);
             Assert.False(DeviceRepository.Instance.Exists(device));
             Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void LoadingAnInvalidConfigFileWithoutAnAggregatorLeavesTheDevice()
+        {
+            File.WriteAllText("invalid.xml", "<device");
+            var device = new Device(MyEa.Instance, new NLM0010 { Uuid = "E005B00000000043" });
+
+            new ConfigFileProcessor(null).LoadConfig("invalid.xml", device);
+
+            Assert.Empty(device.IcMemory.GetMemory());
         }
     }
 }
