@@ -63,11 +63,12 @@ namespace mset.NSComInterface.Nfc.Tasks
         private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
             // StopWorker sets the stopwatch to null, so a run after a stop needs a fresh one here.
+            // An aborted run leaves it running, so every run restarts it from zero.
             if (stopWatch == null)
             {
                 stopWatch = new Stopwatch();
             }
-            this.stopWatch.Start();
+            this.stopWatch.Restart();
 
             while (!worker.CancellationPending)
             {
@@ -245,6 +246,10 @@ namespace mset.NSComInterface.Nfc.Tasks
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                listener?.ReadTaskComDeviceProblem();
+            }
             listener = null;
 
             this.worker.Dispose();
