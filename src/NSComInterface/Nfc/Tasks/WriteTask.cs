@@ -188,8 +188,9 @@ namespace mset.NSComInterface.Nfc.Tasks
 
                         // Example: qtyToWrite 2 with one broken tag and one programmed tag ends
                         // here with programmed.Count 2, and the failure is reported through
-                        // failCount.
-                        if ((qtyToWrite > 0 && programmed.Count >= qtyToWrite) || worker.CancellationPending)
+                        // failCount. After an Abort, which reports on its own, the next
+                        // CancellationPending check ends the worker without a second report.
+                        if (qtyToWrite > 0 && programmed.Count >= qtyToWrite)
                         {
                             StopWorker();
 
@@ -261,12 +262,13 @@ namespace mset.NSComInterface.Nfc.Tasks
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Errors thrown in DoWork, including the invalid-state exception, are only written to
-            // the console; the listener is not told.
+            // Errors thrown in DoWork, including the invalid-state exception, are written to the
+            // console and reported to the listener as a failed write.
             if (e.Error != null)
             {
                 Console.WriteLine(e.Error.Message);
                 Console.WriteLine(e.Error.StackTrace);
+                listener?.WriteTaskMemoryFailed();
             }
             else
             {
@@ -449,7 +451,7 @@ namespace mset.NSComInterface.Nfc.Tasks
                     default:
                         Ea.GetEvent<ErrorLogEvent>().Publish("[" + dev.Uuid + "] is in no define state!");
                         // BackgroundWorker hands this exception to RunWorkerCompleted, where it is
-                        // only printed.
+                        // printed and reported as a failed write.
                         throw new Exception("Nieprawidlowy stan device: " + dev.State);
                 }
             }
@@ -493,11 +495,11 @@ namespace mset.NSComInterface.Nfc.Tasks
                     {
                         listener?.WriteTaskFailMessage("WritingProtectedNFCError");
                     }
-                    else if (programmedDevice.State == Device.States.incorrect)
+                    else if (programmedDevice?.State == Device.States.incorrect)
                     {
                         listener?.WriteTaskFailMessage("WritingIncorrectDevice");
                     }
-                    else if (programmedDevice.State == Device.States.isMismatch)
+                    else if (programmedDevice?.State == Device.States.isMismatch)
                     {
                         listener?.WriteTaskFailMessage("WritingMismatchDriver");
                     }
