@@ -20,8 +20,8 @@ namespace mset.NSComInterface.Nfc.Workers
             List<NSDevice.NSMemory.Block> regs = new List<NSDevice.NSMemory.Block>();
             uint status = 0;
             byte[] data = null;
-            // Every write uses a block size of 4, independent of the size checked below.
-            uint blockSize = 4;
+            // Every write tells the tag the block size checked below.
+            uint blockSize = 0;
             bool statusAuthorize = true;
 
             foreach (int addr in blocks)
@@ -40,6 +40,7 @@ namespace mset.NSComInterface.Nfc.Workers
                     ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("Write block: invalid data size " + data.Length);
                     continue;
                 }
+                blockSize = (uint)data.Length;
 
                 // The size check runs first, so skipped blocks never start a password step.
                 if (!device.Ic.CheckSession(addr, 0))
