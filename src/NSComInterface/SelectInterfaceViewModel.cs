@@ -1,6 +1,7 @@
 using Prism.Events;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 using mset.NSEventAggregator;
 using mset.NSViewModelBase;
@@ -80,9 +81,9 @@ namespace mset.NSComInterface
         }
 
         /// <summary>
-        /// Rebuilds the list from every interface, not only the active one. The first device is
-        /// picked by default, and through the setter that selection reaches the active interface
-        /// and can start its configuration.
+        /// Rebuilds the list from every interface, not only the active one. The active interface's
+        /// first device is picked by default, and through the setter that selection reaches the
+        /// active interface and can start its configuration.
         /// </summary>
         private void OnFinishedScanInterfaces()
         {
@@ -105,7 +106,7 @@ namespace mset.NSComInterface
             }
             else
             {
-                SelectedInterfaceDevice = InterfaceDevices[0];
+                SelectedInterfaceDevice = Interfaces.GetActiveInterface()?.CommDevices.FirstOrDefault();
                 ListVisibility = Visibility.Visible;
                 NoDeviceVisibility = Visibility.Collapsed;
             }
@@ -134,9 +135,9 @@ namespace mset.NSComInterface
             {
                 selectedInterfaceDevice = value;
                 // Every assignment goes straight to the active interface, so picking a different
-                // NFC device runs its configuration check immediately. There must be an active
-                // interface at this point.
-                Interfaces.GetActiveInterface().SetActiveCommDevice(selectedInterfaceDevice);
+                // NFC device runs its configuration check immediately. Without an active interface
+                // the choice goes nowhere.
+                Interfaces.GetActiveInterface()?.SetActiveCommDevice(selectedInterfaceDevice);
 
                 NotifyPropertyChanged("SelectedInterfaceDevice");
             }
