@@ -14,6 +14,7 @@ namespace mset.NSComInterface.Nfc.FEDMConfig
 
         public DataArray(string name)
         {
+            this.Name = name;
         }
 
         public DataArray(XElement dataArray)

@@ -119,8 +119,9 @@ namespace mset.NSComInterface.Nfc.Tasks
 
                 return deviceList;
             }
-            catch (FEDM.Core.FeException)
+            catch (FEDM.Core.FeException ex)
             {
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory exception (ErrorCode: " + ex.ErrorCode + "), " + ex.Message);
                 return deviceList;
             }
         }
