@@ -284,7 +284,8 @@ namespace mset.NSDevice
             set
             {
                 _uiState = value;
-                NotifyPropertyChanged("State");
+                NotifyPropertyChanged("UIState");
+                NotifyPropertyChanged("UIStateString");
             }
         }
 
@@ -532,7 +533,8 @@ namespace mset.NSDevice
         public bool Equals(Device dev)
         {
             // Write-require flags are compared before memory, so differing flags make devices
-            // unequal even with identical memory. Two devices whose memory is null are equal.
+            // unequal even with identical memory. Without features only memory is compared. Two
+            // devices whose memory is null are equal.
             if (dev == null)
             {
                 return false;
@@ -543,7 +545,7 @@ namespace mset.NSDevice
                     return true;
                 else return false;
             }
-            else if(this.Features.WriteRequireCompare(dev.Features))
+            else if(this.Features != null && this.Features.WriteRequireCompare(dev.Features))
             {
                 return false;
             }

@@ -2,6 +2,7 @@ using mset.NSEventAggregator;
 using mset.NSViewModelBase;
 using Prism.Events;
 using System;
+using System.Linq;
 
 namespace mset.NSDevice
 {
@@ -38,7 +39,8 @@ namespace mset.NSDevice
             var className = this.ClassName;
             var idx = className.LastIndexOf("V");
 
-            var verNumString = className.Substring(idx, className.Length - idx);
+            // "NC10120102V1Base" gives "1": the digits that follow the last 'V'.
+            var verNumString = new string(className.Substring(idx + 1).TakeWhile(char.IsDigit).ToArray());
             int num;
             if (int.TryParse(verNumString, out num))
             {

@@ -8,6 +8,7 @@ using mset.NSViewModelBase;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace mset.NSDevice
 {
@@ -84,7 +85,7 @@ namespace mset.NSDevice
             var className = this.ClassName;
             var idx = className.LastIndexOf("V");
 
-            var verNumString = className.Substring(idx, className.Length - idx);
+            var verNumString = new string(className.Substring(idx + 1).TakeWhile(char.IsDigit).ToArray());
             int num;
             if (int.TryParse(verNumString, out num))
             {

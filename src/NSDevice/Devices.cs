@@ -238,7 +238,15 @@ namespace mset.NSDevice
             if (DeviceExists(dev.Uuid))
             {
                 Device de;
-                MyDevices.TryTake(out de);
+                // TryTake gives the oldest device, so one pass over the collection puts every other
+                // device back behind, in its order.
+                for (int n = MyDevices.Count; n > 0 && MyDevices.TryTake(out de); n--)
+                {
+                    if (!de.Uuid.Equals(dev.Uuid))
+                    {
+                        MyDevices.TryAdd(de);
+                    }
+                }
             }
         }
 

@@ -16,6 +16,7 @@ namespace mset.Tests
 
             Assert.Equal("10120102", HeaderResolver.GetHeaderNc(header));
             Assert.Equal(1, HeaderResolver.GetHeaderVersion(header));
+            Assert.Equal(1, DeviceBaseFactory.Get(HeaderResolver.GetHeaderNc(header), 1).GetVersion());
         }
     }
 }

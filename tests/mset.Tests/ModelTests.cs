@@ -49,6 +49,34 @@ namespace mset.Tests
         }
 
         [Fact]
+        public void DeviceStateRefreshesItsShownStateAndDevicesCompareWithoutFeatures()
+        {
+            var device = new Device(MyEa.Instance, new NLM0010 { Uuid = "E005B00000000044" });
+            var raised = new System.Collections.Generic.List<string>();
+            device.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            device.State = Device.States.programmed;
+
+            Assert.Contains("UIStateString", raised);
+            Assert.True(device.Equals(new Device(MyEa.Instance, new NLM0010 { Uuid = "E005B00000000045" })));
+        }
+
+        [Fact]
+        public void RemovingADeviceKeepsTheOthers()
+        {
+            var first = new Device(MyEa.Instance, new NLM0010 { Uuid = "E005B00000000046" });
+            var second = new Device(MyEa.Instance, new NLM0010 { Uuid = "E005B00000000047" });
+            Devices.Instance.AddDevice(first);
+            Devices.Instance.AddDevice(second);
+
+            Devices.Instance.Remove(second);
+
+            Assert.True(Devices.Instance.DeviceExists(first.Uuid));
+            Assert.False(Devices.Instance.DeviceExists(second.Uuid));
+            Devices.Instance.Remove(first);
+        }
+
+        [Fact]
         public void LoadingAnInvalidConfigFileWithoutAnAggregatorLeavesTheDevice()
         {
             File.WriteAllText("invalid.xml", "<device");
