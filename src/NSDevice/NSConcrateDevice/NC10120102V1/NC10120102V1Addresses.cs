@@ -132,5 +132,6 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
         public static int TIME_OP_AUTH_LEVEL_ADDR = BIT_FIELD_ADDR;
         public static int TIME_OP_AUTH_LEVEL_OFFSET = BIT_FIELD_OFFSET;
         public static int TIME_OP_AUTH_LEVEL_MSK = 0x0C;
+        public static int TIME_OP_AUTH_LEVEL_MSK_OFFSET = 2;
     }
 }

@@ -207,8 +207,9 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
 
         public void SetAuthKey(int level, byte[] code)
         {
-            // A key of the wrong length is ignored silently. A null key throws on Length.
-            if (code.Length != authLength)
+            // A key of the wrong length, or for a level past the driver's one level, is ignored
+            // silently: level 2's bytes hold the total time. A null key throws on Length.
+            if (code.Length != authLength || level > authLevels)
                 return;
             Block b0 = null;
             Block b1 = null;
@@ -267,7 +268,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
         #region Feature Locks
 
         /// <summary>
-        /// Only AocV1 has a stored lock level. Every other feature reports 0.
+        /// AocV1 and TimeOperationV1 have a stored lock level. Every other feature reports 0.
         /// </summary>
         public int GetFeatureLockLevel(string featureClassName)
         {
@@ -280,6 +281,18 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
                         byte level = b.GetByte(NC10120102V1Addresses.AOC_AUTH_LEVEL_OFFSET);
                         level &= (byte)NC10120102V1Addresses.AOC_AUTH_LEVEL_MSK;
                         return level;
+                    }
+                    else
+                    {
+                        throw Memory.EXCEPTION_NO_REGISTER_AVAILABLE;
+                    }
+                case "TimeOperationV1":
+                    if (memory.ContainsAddress(NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_ADDR))
+                    {
+                        Block b = memory.GetRegister(NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_ADDR);
+                        byte level = b.GetByte(NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
+                        level &= (byte)NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK;
+                        return level >> NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK_OFFSET;
                     }
                     else
                     {
@@ -320,7 +333,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
                     b = memory.GetRegister(NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_ADDR);
                     v = b.GetByte(NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
                     v &= (byte)~NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK;
-                    v |= (byte)((byte)level & NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK);
+                    v |= (byte)((byte)(level << NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK_OFFSET) & NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_MSK);
                     b.SetByte(v, NC10120102V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
 
                     memory.SetMemory(b);

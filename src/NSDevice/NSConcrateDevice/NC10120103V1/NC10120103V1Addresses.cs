@@ -256,6 +256,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         /// after masking, and binary 10 reads as 0x08.
         /// </summary>
         public static int TIME_OP_AUTH_LEVEL_MSK = 0x0C;
+        public static int TIME_OP_AUTH_LEVEL_MSK_OFFSET = 2;
 
         #endregion
     }

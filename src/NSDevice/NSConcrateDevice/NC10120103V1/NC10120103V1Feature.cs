@@ -218,7 +218,8 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         /// </summary>
         public void SetAuthKey(int level, byte[] code)
         {
-            if (code.Length != authLength)
+            // Level 2's bytes hold the total time, so only the driver's one level is written.
+            if (code.Length != authLength || level > authLevels)
             {
                 return;
             }
@@ -276,7 +277,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         }
 
         /// <summary>
-        /// Only AocV1 has a lock level here; any other name returns 0.
+        /// AocV1 and TimeOperationV1 have a lock level here; any other name returns 0.
         /// </summary>
         public int GetFeatureLockLevel(string featureClassName)
         {
@@ -289,6 +290,15 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                         byte value = b.GetByte(NC10120103V1Addresses.AOC_AUTH_LEVEL_OFFSET);
                         value &= (byte)NC10120103V1Addresses.AOC_AUTH_LEVEL_MSK;
                         return value;
+                    }
+                    throw Memory.EXCEPTION_NO_REGISTER_AVAILABLE;
+                case "TimeOperationV1":
+                    if (memory.ContainsAddress(NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_ADDR))
+                    {
+                        Block b = memory.GetRegister(NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_ADDR);
+                        byte value = b.GetByte(NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
+                        value &= (byte)NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK;
+                        return value >> NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK_OFFSET;
                     }
                     throw Memory.EXCEPTION_NO_REGISTER_AVAILABLE;
             }
@@ -318,7 +328,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                     Block bt = memory.GetRegister(NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_ADDR);
                     byte v = bt.GetByte(NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
                     v &= (byte)~NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK;
-                    v |= (byte)((byte)level & NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK);
+                    v |= (byte)((byte)(level << NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK_OFFSET) & NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_MSK);
                     bt.SetByte(v, NC10120103V1Addresses.TIME_OP_AUTH_LEVEL_OFFSET);
                     memory.SetMemory(bt);
                     break;

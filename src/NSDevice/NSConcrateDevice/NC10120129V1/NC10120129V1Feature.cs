@@ -238,9 +238,9 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120129V1
         /// <param name="code">Auth key</param>
         public void SetAuthKey(int level, byte[] code)
         {
-            // Keys that are not exactly two bytes, and levels other than 1 and 2, are ignored
-            // without error. A null code throws on the Length check.
-            if (code.Length != 2)
+            // Keys that are not exactly two bytes, and levels other than 1, are ignored without
+            // error: level 2's bytes hold the total time. A null code throws on the Length check.
+            if (code.Length != 2 || level > authLevels)
             {
                 return;
             }
