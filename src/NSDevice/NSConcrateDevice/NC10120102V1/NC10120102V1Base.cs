@@ -6,10 +6,10 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
     internal class NC10120102V1Base : DeviceBase
     {
         /// <summary>
-        /// 12 blocks of 4 bytes give 48 bytes of tag memory.
+        /// 13 blocks of 4 bytes (0x00-0x0C, the access code at 0x0C) give 52 bytes of tag memory.
         /// </summary>
         private const int MemoryBlockSize = 4;
-        private const int MemorySizeInBlocks = 12;
+        private const int MemorySizeInBlocks = 13;
 
         public NC10120102V1Base()
         {

@@ -7,11 +7,11 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         #region PRIVATE FIELDS
 
         /// <summary>
-        /// Four-byte blocks times twelve blocks gives 48 bytes. Every offset in
-        /// NC10120103V1Addresses must stay between 0 and 3.
+        /// Four-byte blocks times thirteen blocks (0x00-0x0C, the access code at 0x0C) gives 52
+        /// bytes. Every offset in NC10120103V1Addresses must stay between 0 and 3.
         /// </summary>
         private const int MemoryBlockSize = 4;
-        private const int MemorySizeInBlocks = 12;
+        private const int MemorySizeInBlocks = 13;
 
         #endregion
 
