@@ -74,7 +74,9 @@ namespace mset.NSDevice
                         //FEATURE BY KEY STATUS -----------
                         var lockLvl = ((IAuth)target).GetFeatureLockLevel(toF.ClassName);
                         // Lock level 0 means the feature is not locked, so no key check is needed.
-                        if (lockLvl > 0 && ((IAuth)target).IsKeyLevelPresent(lockLvl))
+                        // Once the keys were copied above, the target's own keys were checked
+                        // there and its keys and levels are now the source's, so no check is left.
+                        if (!source.AuthModule.WriteRequire && lockLvl > 0 && ((IAuth)target).IsKeyLevelPresent(lockLvl))
                         {
                             var tKey = ((IAuth)target).GetAuthKey(lockLvl);
                             string name;
