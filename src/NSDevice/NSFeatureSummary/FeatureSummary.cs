@@ -35,8 +35,8 @@ namespace mset.NSDevice.NSFeatureSummary
 
         /// <summary>
         /// Features are only ever added. Ones already listed by class name are skipped, so repeated
-        /// calls do not duplicate them. Only features added in this call can set LockedVisibility
-        /// to Visible.
+        /// calls do not duplicate them. Any listed feature that is locked sets LockedVisibility to
+        /// Visible.
         /// </summary>
         public override void UpdateFromModel()
         {
@@ -52,11 +52,14 @@ namespace mset.NSDevice.NSFeatureSummary
                         f.IsEditor = false;
                         Features.Add(f);
                         f.UpdateFromModel();
-                        if (!f.IsUnlock)
-                        {
-                            LockedVisibility = Visibility.Visible;
-                        }
                     }
+            }
+            foreach (NSFeatures.FeatureBase f in Features)
+            {
+                if (!f.IsUnlock)
+                {
+                    LockedVisibility = Visibility.Visible;
+                }
             }
             NotifyPropertyChanged("Features");
         }
