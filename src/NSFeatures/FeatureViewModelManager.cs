@@ -121,7 +121,7 @@ namespace mset.NSFeatures
                     {
                         return _features[position];
                     }
-                    catch (System.IndexOutOfRangeException)
+                    catch (System.ArgumentOutOfRangeException)
                     {
                         throw new System.InvalidOperationException();
                     }

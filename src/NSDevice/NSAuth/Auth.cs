@@ -119,7 +119,7 @@ namespace mset.NSDevice.NSAuth
                 // example, "A, B, " becomes "A, B".
                 if (allNames.Length > 2)
                 {                    
-                    if (count > 2)
+                    if (count > 1)
                     {
                         return Properties.Resources.ProtectedFeatures + ": " + allNames.Substring(0, allNames.Length - 2);
                     }

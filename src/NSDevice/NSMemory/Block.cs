@@ -125,10 +125,10 @@ namespace mset.NSDevice.NSMemory
             string s = "";
             // Prints bytes 3 down to 0, high byte first. The address is cut to one byte.
             s += "[" + StringByte.ByteToString((byte)address) + "]:[";
-            s += StringByte.ByteToString(data[3]) + ", ";
-            s += StringByte.ByteToString(data[2]) + ", ";
-            s += StringByte.ByteToString(data[1]) + ", ";
-            s += StringByte.ByteToString(data[0]) + "]";
+            s += StringByte.ByteToString(GetByte(3)) + ", ";
+            s += StringByte.ByteToString(GetByte(2)) + ", ";
+            s += StringByte.ByteToString(GetByte(1)) + ", ";
+            s += StringByte.ByteToString(GetByte(0)) + "]";
             return s;
         }
 
