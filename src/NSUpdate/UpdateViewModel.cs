@@ -122,7 +122,7 @@ namespace mset.NSUpdate
 
         private void CreateUpdateCommand()
         {
-            UpdateCommand = new RelayCommand(new Action<object>(UpdateCommandExecute), new Predicate<object>(CanUpdateCommand));
+            UpdateCommand = new RelayCommand(UpdateCommandExecute, CanUpdateCommand);
         }
 
         public void UpdateCommandExecute(object device)
@@ -141,7 +141,7 @@ namespace mset.NSUpdate
 
         private void CreateChangesCommand()
         {
-            ChangesCommand = new RelayCommand(new Action<object>(ChangesCommandExecute), new Predicate<object>(CanChangesCommand));
+            ChangesCommand = new RelayCommand(ChangesCommandExecute, CanChangesCommand);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace mset.NSUpdate
 
         private void CreateRunUpdateCommand()
         {
-            RunUpdateCommand = new RelayCommand(new Action<object>(RunUpdateCommandExecute), new Predicate<object>(CanRunUpdateCommand));
+            RunUpdateCommand = new RelayCommand(RunUpdateCommandExecute, CanRunUpdateCommand);
         }
 
         public void RunUpdateCommandExecute(object device)
@@ -191,7 +191,7 @@ namespace mset.NSUpdate
 
         private void CreateCancelCommand()
         {
-            CancelCommand = new RelayCommand(new Action<object>(CancelCommandExecute), new Predicate<object>(CanCancelCommand));
+            CancelCommand = new RelayCommand(CancelCommandExecute, CanCancelCommand);
         }
 
         /// <summary>

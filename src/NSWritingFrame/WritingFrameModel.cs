@@ -383,7 +383,7 @@ namespace mset.NSWritingFrame
 
         private void CreateAbortCommand()
         {
-            AbortCommand = new RelayCommand(new Action<object>(AbortCommandExecute), new Predicate<object>(CanAbortCommand));
+            AbortCommand = new RelayCommand(AbortCommandExecute, CanAbortCommand);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace mset.NSWritingFrame
 
         private void CreateProgramNextCommand()
         {
-            ProgramNextCommand = new RelayCommand(new Action<object>(ProgramNextCommandExecute), new Predicate<object>(CanProgramNextCommand));
+            ProgramNextCommand = new RelayCommand(ProgramNextCommandExecute, CanProgramNextCommand);
         }
 
         /// <summary>
@@ -431,7 +431,7 @@ namespace mset.NSWritingFrame
 
         private void CreateShowReportCommand()
         {
-            ShowReportCommand = new RelayCommand(new Action<object>(ShowReportCommandExecute), new Predicate<object>(CanShowReportCommand));
+            ShowReportCommand = new RelayCommand(ShowReportCommandExecute, CanShowReportCommand);
         }
 
         public void ShowReportCommandExecute(object device)
