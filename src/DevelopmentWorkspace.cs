@@ -867,7 +867,7 @@ namespace mset
 
 
 
-        private bool CheckIfAnySelectedToWrite(bool showMassage)
+        private bool CheckIfAnySelectedToWrite(bool showMessage)
         {
             bool anySelected = false;
             if (MyProject.SourceDevice != null)
@@ -885,7 +885,7 @@ namespace mset
 
             }
 
-            if (!anySelected && showMassage)
+            if (!anySelected && showMessage)
             {
                 NSWritingFrame.NoSelectToSaveMessageBox mes = new NSWritingFrame.NoSelectToSaveMessageBox();
                 mes.ShowDialog();
@@ -945,7 +945,7 @@ namespace mset
 
                 // The dialog opens at the owner's top-left corner, so this path needs a non-null
                 // owner window.
-                NSWritingFrame.WritingFrameWindow wifare = new NSWritingFrame.WritingFrameWindow()
+                NSWritingFrame.WritingFrameWindow writingFrameWindow = new NSWritingFrame.WritingFrameWindow()
                 {
                     Owner = this.owner,
                     Width = 860,
@@ -955,7 +955,7 @@ namespace mset
                     DataContext = model
                 };
 
-                wifare.ShowDialog();
+                writingFrameWindow.ShowDialog();
                 
             }
         }
@@ -1328,10 +1328,10 @@ namespace mset
             // file is missing, the command does nothing.
             string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string directory = Path.GetDirectoryName(codeBase);
-            string manulaPath = Path.Combine(directory, "manual", "mset_manual_pl.pdf");
-            if (File.Exists(manulaPath))
+            string manualPath = Path.Combine(directory, "manual", "mset_manual_pl.pdf");
+            if (File.Exists(manualPath))
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manulaPath) { UseShellExecute = true });
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manualPath) { UseShellExecute = true });
             }
         }
 
@@ -1352,10 +1352,10 @@ namespace mset
         {
             string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string directory = Path.GetDirectoryName(codeBase);
-            string manulaPath = Path.Combine(directory, "manual", "mset_manual_en.pdf");
-            if (File.Exists(manulaPath))
+            string manualPath = Path.Combine(directory, "manual", "mset_manual_en.pdf");
+            if (File.Exists(manualPath))
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manulaPath) { UseShellExecute = true });
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manualPath) { UseShellExecute = true });
             }
         }
 

@@ -44,13 +44,13 @@ namespace mset.NSAESCrypto
             using (var rijAlg = new AesManaged())
             {
                 ICryptoTransform decryptor = rijAlg.CreateDecryptor(Key, IV);
-                using (MemoryStream msEncrypt = new MemoryStream(cipherText))
+                using (MemoryStream msDecrypt = new MemoryStream(cipherText))
                 {
-                    using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                     {
-                        using (var srEncrypt = new StreamReader(csEncrypt))
+                        using (var srDecrypt = new StreamReader(csDecrypt))
                         {
-                            text = srEncrypt.ReadToEnd();
+                            text = srDecrypt.ReadToEnd();
                         }
                     }
                 }

@@ -21,8 +21,8 @@ namespace mset.NSUpdate
         private IEventAggregator _ea;
         private string Uid = "";
         private string newestVersion = "not available";
-        private bool updateEnabledmyVar = true;
-        private ChangesWindow changesW = null;
+        private bool updateEnabled = true;
+        private ChangesWindow changesWindow = null;
 
         public UpdateViewModel(IEventAggregator ea)
         {
@@ -61,11 +61,11 @@ namespace mset.NSUpdate
         {
             get
             {
-                return updateEnabledmyVar;
+                return updateEnabled;
             }
             set
             {
-                updateEnabledmyVar = value;
+                updateEnabled = value;
                 NotifyPropertyChanged("UpdateEnabled");
             }
         }
@@ -78,12 +78,12 @@ namespace mset.NSUpdate
                 case FtpUpdaterResult.CHANGES_READY:
                     if (arg.Token.Equals(this.Uid))
                     {
-                        // changesW is only set once ChangesCommandExecute has run. Before that,
+                        // changesWindow is only set once ChangesCommandExecute has run. Before that,
                         // the changes text is not refreshed.
-                        if (this.changesW != null)
+                        if (this.changesWindow != null)
                         {
-                            this.changesW.Text.Clear();
-                            this.changesW.Text.AppendText(FtpUpdater.Instance.GetChangesContent());
+                            this.changesWindow.Text.Clear();
+                            this.changesWindow.Text.AppendText(FtpUpdater.Instance.GetChangesContent());
                         }
                     }
                     break;
@@ -155,17 +155,17 @@ namespace mset.NSUpdate
                 Token = this.Uid,
                 Task = FtpUpdaterTask.GET_CHANGES
             });
-            this.changesW = new ChangesWindow();
-            changesW.Text.Clear();
-            changesW.Text.AppendText(FtpUpdater.Instance.GetChangesContent());
-            changesW.ShowDialog();
+            this.changesWindow = new ChangesWindow();
+            changesWindow.Text.Clear();
+            changesWindow.Text.AppendText(FtpUpdater.Instance.GetChangesContent());
+            changesWindow.ShowDialog();
         }
         public ICommand RunUpdateCommand { get; internal set; }
         private bool CanRunUpdateCommand(object obj)
         {
             // The Update button follows UpdateEnabled, which is set from UPDATE_AVAILABLE,
             // NO_UPDATE_AVAILABLE and UPDATE_READY.
-            return this.updateEnabledmyVar;
+            return this.updateEnabled;
         }
 
         private void CreateRunUpdateCommand()

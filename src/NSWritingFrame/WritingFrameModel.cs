@@ -220,11 +220,11 @@ namespace mset.NSWritingFrame
                 }
                 if (everyCorrect)
                 {
-                    SetDiagnosticMessge("PASS", false);
+                    SetDiagnosticMessage("PASS", false);
                 }
                 else
                 {
-                    SetDiagnosticMessge("FAIL", true);
+                    SetDiagnosticMessage("FAIL", true);
                 }
                 WaitingIndicatorVisibility = false;
                 AbortButtonEnabled = false;
@@ -298,7 +298,7 @@ namespace mset.NSWritingFrame
         {
             Application.Current.Dispatcher.Invoke(delegate
             {
-                SetDiagnosticMessge("FAIL", true);
+                SetDiagnosticMessage("FAIL", true);
 
                 WaitingIndicatorVisibility = false;
                 AbortButtonEnabled = false;
@@ -354,7 +354,7 @@ namespace mset.NSWritingFrame
         /// for success and white on red for an error. The color strings are converted by the XAML
         /// bindings.
         /// </summary>
-        private void SetDiagnosticMessge(string message, bool error)
+        private void SetDiagnosticMessage(string message, bool error)
         {
             DiagnosticMessage = message;
 
@@ -413,7 +413,7 @@ namespace mset.NSWritingFrame
         /// </summary>
         public void ProgramNextCommandExecute(object device)
         {
-            SetDiagnosticMessge("", false);
+            SetDiagnosticMessage("", false);
 
             AbortButtonEnabled = true;
             ProgramNextButtonEnabled = false;

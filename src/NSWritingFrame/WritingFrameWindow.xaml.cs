@@ -15,10 +15,10 @@ namespace mset.NSWritingFrame
         public WritingFrameWindow()
         {
             InitializeComponent();
-            ((INotifyCollectionChanged)this.DevicesList.Items).CollectionChanged += Your_Event_Handler;
+            ((INotifyCollectionChanged)this.DevicesList.Items).CollectionChanged += DevicesList_CollectionChanged;
         }
 
-        void Your_Event_Handler(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        void DevicesList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
 
             // Assumes the DataGrid's first visual child is a Decorator wrapping its ScrollViewer.
