@@ -39,7 +39,7 @@ namespace mset
             if (IsProduction)
             {
                 ProductionWindow mainWindow = new ProductionWindow();
-                if (System.Linq.Enumerable.Count(args) > 0)
+                if (args.Length > 0)
                 {
                     // With three or more entries args[2] is opened as the project; with exactly
                     // two, args[1] is, unless it is the "production" keyword.

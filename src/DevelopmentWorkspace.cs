@@ -1211,7 +1211,7 @@ namespace mset
             // written per log entry in display order.
             if (dialog.FileName != "")
             {
-                FileStream fs = (FileStream)dialog.OpenFile();
+                Stream fs = dialog.OpenFile();
                 TextWriter log_file = new StreamWriter(fs);
                 foreach (NSLogViewer.LogItem item in Logs)
                 {

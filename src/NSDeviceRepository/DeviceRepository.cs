@@ -98,9 +98,6 @@ namespace mset.NSDeviceRepository
         }
         public bool Delete(Device device)
         {
-            Memory backupMemory = new Memory();
-            backupMemory.SetMemory(device.IcMemory);
-
             if (Backup.ContainsKey(device.Uuid))
             {
                 Backup.Remove(device.Uuid);

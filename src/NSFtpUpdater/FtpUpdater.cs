@@ -85,17 +85,17 @@ namespace mset.NSFtpUpdater
 			{
 				case FtpUpdaterTask.CHECK_UPDATE:
 				{
-					backgroundWorker1.RunWorkerAsync((object)FtpUpdater.FtpUpdaterTask.CHECK_UPDATE);
+					backgroundWorker1.RunWorkerAsync(FtpUpdaterTask.CHECK_UPDATE);
 					break;
 				}
 				case FtpUpdaterTask.INSTALL_UPDATE:
 				{
-					backgroundWorker1.RunWorkerAsync((object)FtpUpdater.FtpUpdaterTask.INSTALL_UPDATE);
+					backgroundWorker1.RunWorkerAsync(FtpUpdaterTask.INSTALL_UPDATE);
 					break;
 				}
 				case FtpUpdaterTask.GET_CHANGES:
 				{
-					backgroundWorker1.RunWorkerAsync((object)FtpUpdater.FtpUpdaterTask.GET_CHANGES);
+					backgroundWorker1.RunWorkerAsync(FtpUpdaterTask.GET_CHANGES);
 					break;
 				}
 				default:
@@ -159,7 +159,7 @@ namespace mset.NSFtpUpdater
 
 			string fileName = "changes.txt";
 			string str = "";
-			FtpStatus status = 0;
+			FtpStatus status = FtpStatus.Failed;
 			if(ftp.FileExists(path + "changes.txt"))
 			{
 				status = ftp.DownloadFile("changes.txt", path + "changes.txt");
@@ -328,7 +328,7 @@ namespace mset.NSFtpUpdater
 			//4. Download newest Setup-file from remmote directory to local directory
 			Console.WriteLine("Pobieram setup w wersji: " + newestFile);
 			System.IO.Directory.CreateDirectory("setup");
-			FtpStatus status = 0;
+			FtpStatus status = FtpStatus.Failed;
 			if(ftp.FileExists(path + newestFile))
 			{
 				status = ftp.DownloadFile("setup" + System.IO.Path.DirectorySeparatorChar + newestFile, path + newestFile);

@@ -68,7 +68,7 @@ namespace mset.NSReport
 					XAttribute attrConfigPath = node1.Attribute("path");
 					if(attrConfigPath != null)
 					{
-						pathKey = node1.Attribute("path").Value;
+						pathKey = attrConfigPath.Value;
 					}
 
 					if(string.IsNullOrEmpty(pathKey) == false)
@@ -180,8 +180,7 @@ namespace mset.NSReport
 			htmlString += "</body></html>";
 
 			string pathToHtmlFile = Path.Combine(reportsDirectory, safeFileName + ".html");
-			string htmlContent = htmlString;
-			File.WriteAllText(pathToHtmlFile, htmlContent);
+			File.WriteAllText(pathToHtmlFile, htmlString);
 			Process.Start(new ProcessStartInfo(pathToHtmlFile) { UseShellExecute = true });
 		}
 

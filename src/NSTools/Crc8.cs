@@ -21,7 +21,7 @@ namespace mset.NSTools
                 foreach (byte b in bytes)
                 {
                     // Each table step indexes with the current crc XOR the next byte.
-                    crc = table[crc ^ (byte)b];
+                    crc = table[crc ^ b];
                 }
             }
 

@@ -41,8 +41,7 @@ namespace mset.NSWaitingFrame
                 this.canClose = false;
                 if (arg.IsVisible)
                 {
-                    var app = Application.Current;
-                    var mainWindow = app.MainWindow;
+                    var mainWindow = Application.Current.MainWindow;
                     // Centers the popup over the main window, using the main window's Width/Height
                     // and this window's fixed size, which holds before it is first shown.
                     this.Left = mainWindow.Left + ((mainWindow.Width - this.Width) / 2);
