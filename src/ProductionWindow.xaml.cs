@@ -14,7 +14,7 @@ using mset.Properties;
 namespace mset
 {
     /// <summary>
-    /// Interaktionslogik f√ºr ProductionWindow.xaml
+    /// Interaktionslogik für ProductionWindow.xaml
     /// </summary>
     public partial class ProductionWindow : Window
     {
