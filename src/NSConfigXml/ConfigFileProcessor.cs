@@ -125,8 +125,8 @@ namespace mset.NSConfigXml
             XElement dataElement = deviceElement.Element("data");
             if (dataElement != null)
             {
-                string base64data = dataElement.Value;
-                byte[] data = StringByte.StringToByteArray(base64data);
+                string hexData = dataElement.Value;
+                byte[] data = StringByte.StringToByteArray(hexData);
                 // Exceptions from decryption or parsing are not caught here and reach the caller.
                 string dec = AesCrypto.Decrypt(data);
                 memory = XElement.Parse(dec);
@@ -164,8 +164,8 @@ namespace mset.NSConfigXml
             XElement deviceElement = null;
             if (decrypt)
             {
-                string base64data = encryptElement.Value;
-                byte[] data = StringByte.StringToByteArray(base64data);
+                string hexData = encryptElement.Value;
+                byte[] data = StringByte.StringToByteArray(hexData);
                 string dec = AesCrypto.Decrypt(data);
                 deviceElement = XElement.Parse(dec);
             }
@@ -288,7 +288,7 @@ namespace mset.NSConfigXml
                     address = Convert.ToInt32(addAttr.Value, 16);
                 }
                 // Every block starts as 4 zero bytes. Positions the file does not mention stay 0.
-                Block mem = new Block(address, new byte[4]);
+                Block block = new Block(address, new byte[4]);
 
                 IEnumerable<XElement> blockData = b.Elements();
                 foreach (XElement d in blockData)
@@ -307,10 +307,10 @@ namespace mset.NSConfigXml
                         data = (byte)Convert.ToInt32(valAttr.Value, 16);
                     }
 
-                    mem.SetByte(data, pos);
+                    block.SetByte(data, pos);
                 }
 
-                memory.Add(mem);
+                memory.Add(block);
             }
 
             device.IcMemory.SetMemory(memory);
@@ -363,8 +363,8 @@ namespace mset.NSConfigXml
 
                 data = new XElement("data");
                 byte[] encData = AesCrypto.Encrypt(memory.ToString());
-                string base64 = StringByte.ByteArrayToString(encData);
-                data.Add(base64);
+                string hex = StringByte.ByteArrayToString(encData);
+                data.Add(hex);
             }
 
 
@@ -388,8 +388,8 @@ namespace mset.NSConfigXml
             {
                 XElement encrypted = new XElement(encryptElementName);
                 byte[] enc = AesCrypto.Encrypt(deviceElement.ToString());
-                string base64 = StringByte.ByteArrayToString(enc);
-                encrypted.Add(base64);
+                string hex = StringByte.ByteArrayToString(enc);
+                encrypted.Add(hex);
                 xmldoc.Add(encrypted);
             }
             else
@@ -432,8 +432,8 @@ namespace mset.NSConfigXml
 
             XElement encrypted = new XElement(encryptElementName);
             byte[] enc = AesCrypto.Encrypt(memory.ToString());
-            string base64 = StringByte.ByteArrayToString(enc);
-            encrypted.Add(base64);
+            string hex = StringByte.ByteArrayToString(enc);
+            encrypted.Add(hex);
             xmldoc.Add(encrypted);
 
 
@@ -460,8 +460,8 @@ namespace mset.NSConfigXml
             XElement memoryElement = null;
             if (encryptedElement != null)
             {
-                 string base64data = encryptedElement.Value;
-                 byte[] data = StringByte.StringToByteArray(base64data);
+                 string hexData = encryptedElement.Value;
+                 byte[] data = StringByte.StringToByteArray(hexData);
                  string dec = AesCrypto.Decrypt(data);
                  memoryElement = XElement.Parse(dec);
             }
@@ -482,7 +482,7 @@ namespace mset.NSConfigXml
                 {
                     address = Convert.ToInt32(addAttr.Value, 16);
                 }
-                Block mem = new Block(address, new byte[4]);
+                Block block = new Block(address, new byte[4]);
 
                 IEnumerable<XElement> blockData = b.Elements();
                 foreach (XElement d in blockData)
@@ -501,10 +501,10 @@ namespace mset.NSConfigXml
                         data = (byte)Convert.ToInt32(valAttr.Value, 16);
                     }
 
-                    mem.SetByte(data, pos);
+                    block.SetByte(data, pos);
                 }
 
-                memory.Add(mem);
+                memory.Add(block);
             }
             Memory restoreMemory = new Memory();
             restoreMemory.SetMemory(memory);

@@ -45,7 +45,7 @@ namespace mset.NSComInterface.Nfc
             if (activeReader == null)
                 return;
 
-            FEDM.Core.ReaderModule read = activeReader.Reader;
+            FEDM.Core.ReaderModule reader = activeReader.Reader;
 
             string confPath = "";
             string origPath = "";
@@ -72,7 +72,7 @@ namespace mset.NSComInterface.Nfc
             //
             // 2. proveri da li je reader povezan
             //
-            if ((read.GetReaderImpl() != null) && read.GetReaderImpl().Connected)
+            if ((reader.GetReaderImpl() != null) && reader.GetReaderImpl().Connected)
             {
                 // The "app_name" setting must exist, or the settings indexer throws. The backup
                 // goes under the user's Documents folder. For example, name "R" with Id "7" gives
@@ -86,7 +86,7 @@ namespace mset.NSComInterface.Nfc
                     //
                     // export reader configuration to temporary file
                     //
-                    er = read.ICfg.TransferReaderCfgToXmlFile(origPath);
+                    er = reader.ICfg.TransferReaderCfgToXmlFile(origPath);
                 }
                 catch (FEDM.Core.FeException)
                 {
@@ -99,7 +99,7 @@ namespace mset.NSComInterface.Nfc
                 // both are checked.
                 if (er != FEDM.Core.Global.ERROR_CODE.FEDM_ERROR_OK)
                 {
-                    Ea.GetEvent<ClientLogEvent>().Publish("Problem occurred with configure " + activeReader.Name + " [" + activeReader.Id + "] reader. Make configuration backup problem - " + read.GetStatusText(er) + ".");
+                    Ea.GetEvent<ClientLogEvent>().Publish("Problem occurred with configure " + activeReader.Name + " [" + activeReader.Id + "] reader. Make configuration backup problem - " + reader.GetStatusText(er) + ".");
 
                     return;
                 }
@@ -138,7 +138,7 @@ namespace mset.NSComInterface.Nfc
                 {
                     // Reached only after a successful backup and a comparison that found
                     // differences.
-                    er = read.ICfg.TransferXmlFileToReaderCfg(confPath);
+                    er = reader.ICfg.TransferXmlFileToReaderCfg(confPath);
                 }
                 catch (FEDM.Core.FeException)
                 {
@@ -152,7 +152,7 @@ namespace mset.NSComInterface.Nfc
                     //
                     // Error when copy XML to confiruration
                     //
-                    Ea.GetEvent<ClientLogEvent>().Publish(read.GetStatusText(er));
+                    Ea.GetEvent<ClientLogEvent>().Publish(reader.GetStatusText(er));
                 }
                 else
                 {
@@ -222,11 +222,11 @@ namespace mset.NSComInterface.Nfc
             //
             var toStay = new List<BaseComDevice>();
 
-            // A known device stays only when toRemove ends true, meaning its device ID was seen in
+            // A known device stays only when isPresent ends true, meaning its device ID was seen in
             // this scan. Every item is cast to NfcComDevice, so the list must hold nothing else.
             foreach (NfcComDevice oldCommDevice in CommDevices)
             {
-                bool toRemove = false;
+                bool isPresent = false;
                 if ((usbDevList != null) && (usbDevList.Count > 0))
                 {
                     for (int i = 0; i < usbDevList.Count; i++)
@@ -236,13 +236,13 @@ namespace mset.NSComInterface.Nfc
                         {
                             if (oldCommDevice.Reader.IInfo.GetReaderInfo().GetDeviceID() == usbDevList[i].deviceID)
                             {
-                                toRemove = true;
+                                isPresent = true;
                             }
                         }
                     }
                 }
 
-                if (!toRemove)
+                if (!isPresent)
                 {
                     // Readers that are gone are disconnected and disposed before their module is
                     // dropped, so their USB connection is released.
@@ -274,7 +274,7 @@ namespace mset.NSComInterface.Nfc
             {
                 for (int i = 0; i < usbDevList.Count; i++)
                 {
-                    bool toStay2 = false;
+                    bool isKnown = false;
 
                     // Step 1 kept only devices with a non-null Reader, IInfo and reader info, so
                     // the chain below needs no null checks.
@@ -282,11 +282,11 @@ namespace mset.NSComInterface.Nfc
                     {
                         if ((oldCommDevice.Reader.IInfo.GetReaderInfo().GetDeviceID() == usbDevList[i].deviceID))
                         {
-                            toStay2 = true;
+                            isKnown = true;
                         }
                     }
 
-                    if (!toStay2)
+                    if (!isKnown)
                     {
                         // One new module for each device ID not already known. If connecting
                         // throws, the device is not added.

@@ -21,9 +21,8 @@ namespace mset.NSComInterface.Nfc.NfcOperations
             //Collect all feature addresses
             foreach (FeatureBase feat in dev.Features.Features)
             {
-                var lsit = new List<Int32>();
-                lsit = dev.Features.GetReadRequiredFeatureDataAdresses(feat);
-                foreach (int addr in lsit)
+                var featureAddresses = dev.Features.GetReadRequiredFeatureDataAdresses(feat);
+                foreach (int addr in featureAddresses)
                 {
                     if (addrListRead.Contains(addr) == false)
                         addrListRead.Add(addr);

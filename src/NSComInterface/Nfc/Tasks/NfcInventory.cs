@@ -19,9 +19,7 @@ namespace mset.NSComInterface.Nfc.Tasks
     {
         public static List<Device> Inventory(IEventAggregator ea, BaseComDevice ComDevice)
         {
-            IEventAggregator Ea= ea;
-
-            NfcComDevice ScomDevice = (NfcComDevice)ComDevice;
+            NfcComDevice nfcDevice = (NfcComDevice)ComDevice;
 
             Dictionary<string, TH_Base> table;
 
@@ -30,7 +28,7 @@ namespace mset.NSComInterface.Nfc.Tasks
 
             // A missing or disconnected reader yields an empty list, which callers treat the same
             // as no tag in the field.
-            if (ScomDevice.Reader == null || ScomDevice.Reader.GetReaderImpl().Connected == false)
+            if (nfcDevice.Reader == null || nfcDevice.Reader.GetReaderImpl().Connected == false)
             {
                 return deviceList;
             }
@@ -41,26 +39,26 @@ namespace mset.NSComInterface.Nfc.Tasks
             try
             {
                 ea.GetEvent<ErrorLogEvent>().Publish("Inventory(all:true, mode:0x00, antennas:0x01)");
-                table = ScomDevice.Reader.ITag.Inventory(true, 0x00, 0x01);
+                table = nfcDevice.Reader.ITag.Inventory(true, 0x00, 0x01);
 
                 var values = table.Values;
-                string ic = "---";
+                string idd = "---";
                 foreach (TH_Base th in values)
                 {
                     IcBase myIc = null;
 
-                    ic = th.GetIDD();
+                    idd = th.GetIDD();
 
                     // The model is chosen from characters of the IDD string: index 5 for STM,
                     // indices 4 and 5 for Infineon. This assumes the IDD has at least six
                     // characters.
                     if (th is TH_ISO15693_STM)
                     {
-                        if (ic[5] == '8')
+                        if (idd[5] == '8')
                         {
                             myIc = new ST25DV02KW1();
                         }
-                        else if (ic[5] == '9')
+                        else if (idd[5] == '9')
                         {
                             myIc = new ST25DV02KW2();
                         }
@@ -71,11 +69,11 @@ namespace mset.NSComInterface.Nfc.Tasks
                     }
                     else if (th is TH_ISO15693_Infineon)
                     {
-                        if ((ic[4] == 'B' && ic[5] == '0') || (ic[4] == 'B' && ic[5] == '1'))
+                        if ((idd[4] == 'B' && idd[5] == '0') || (idd[4] == 'B' && idd[5] == '1'))
                         {
                            myIc = new NLM0010();
                         }
-                        else if ((ic[4] == 'B' && ic[5] == '8') || (ic[4] == 'B' && ic[5] == '9'))
+                        else if ((idd[4] == 'B' && idd[5] == '8') || (idd[4] == 'B' && idd[5] == '9'))
                         {
                             myIc = new NLM0011();
                         }
@@ -94,7 +92,7 @@ namespace mset.NSComInterface.Nfc.Tasks
                         myIc.NfcTag = th;
                         myIc.Uuid = th.GetIDD();
 
-                        Device dev = new Device(Ea, myIc);
+                        Device dev = new Device(ea, myIc);
                         // Unknown ICs are still returned, marked incorrect, so callers can report
                         // them rather than skip them.
                         if (dev.Ic is ICUNKNOWN)
@@ -115,7 +113,7 @@ namespace mset.NSComInterface.Nfc.Tasks
             {
                 ea.GetEvent<ErrorLogEvent>().Publish("Inventory exception (HResult: " + ex.HResult + "), " + ex.Message);
                 ea.GetEvent<ErrorLogEvent>().Publish("Inventory exception (ErrorCode: " + ex.Errorcode + "), " + ex.Message);
-                ea.GetEvent<ErrorLogEvent>().Publish("Inventory Last reader error : (" + ScomDevice.Reader.GetLastError() + ") " + ScomDevice.Reader.GetReaderImpl().GetErrorText(ScomDevice.Reader.GetLastError()));
+                ea.GetEvent<ErrorLogEvent>().Publish("Inventory Last reader error : (" + nfcDevice.Reader.GetLastError() + ") " + nfcDevice.Reader.GetReaderImpl().GetErrorText(nfcDevice.Reader.GetLastError()));
 
                 return deviceList;
             }
