@@ -412,9 +412,7 @@ namespace mset.NSConfigXml
             if (mem == null) return;
 
             XDocument xmldoc = new XDocument();
-            XElement memory = null;
-
-            memory = new XElement("memory");
+            XElement memory = new XElement("memory");
             List<Block> memoryBlocks = mem.GetMemoryArray();
             foreach (Block b in memoryBlocks)
             {

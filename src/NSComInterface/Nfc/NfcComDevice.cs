@@ -125,7 +125,7 @@ namespace mset.NSComInterface.Nfc
 
             try
             {
-                reader.GetReaderImpl().SendProtocol(106);
+                reader.GetReaderImpl().SendProtocol(0x6A);
             }
             catch
             {

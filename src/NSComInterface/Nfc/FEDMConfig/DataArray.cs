@@ -78,7 +78,6 @@ namespace mset.NSComInterface.Nfc.FEDMConfig
         public void SetDataArray(Dictionary<int, ConfigBlock> blocks)
         {
             this.Blocks.Clear();
-            this.Blocks = null;
             this.Blocks = blocks;
         }
 

@@ -72,10 +72,8 @@ namespace mset.NSComInterface.Nfc.FEDMConfig
                     return true;
                 }
 
-                string[] dev = null;
-                string[] req = null;
-                dev = devBlock.GetData();
-                req = reqBlock.GetData();
+                string[] dev = devBlock.GetData();
+                string[] req = reqBlock.GetData();
 
                 if (dev == null || req == null)
                 {

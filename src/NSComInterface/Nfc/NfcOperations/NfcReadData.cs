@@ -14,8 +14,6 @@ namespace mset.NSComInterface.Nfc.NfcOperations
 	{
 		public static bool Read(IEventAggregator ea, BaseComDevice commDev, Device dev)
 		{
-			var devState = dev.State;
-
 			var addrListRead = new List<int>();
 
             //Collect all feature addresses

@@ -10,7 +10,6 @@ namespace mset.NSComInterface.Nfc.NfcOperations
 	{
 		public static bool Read(IEventAggregator ea, BaseComDevice commDev, Device dev)
 		{
-			var devState = dev.State;
 			var addrList = new List<int>();
 			for (int addr = (int)dev.Ic.GetHeaderAddress(); addr < (int)dev.Ic.GetHeaderAddress() + dev.Ic.GetHeaderSize(true); addr++)
 			{

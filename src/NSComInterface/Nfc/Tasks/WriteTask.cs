@@ -314,7 +314,7 @@ namespace mset.NSComInterface.Nfc.Tasks
                         // InvalidCrcCounter exceeds 3; this code never changes the counter itself.
                         if (!NfcReadData.Read(Ea, this.myInterface, dev))
                         {
-                            if (dev.InvalidCrcCounter > 3)
+                            if (dev.InvalidCrcCounter > MaxInvalidCrcCounter)
                             {
                                 dev.InvalidCrcCounter = 0;
                                 dev.State = Device.States.fix;

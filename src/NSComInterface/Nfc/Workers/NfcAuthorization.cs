@@ -165,12 +165,12 @@ namespace mset.NSComInterface.Nfc.Workers
         /// </summary>
         private static bool ST25DV02KWxPresentPassword(IEventAggregator ea, BaseComDevice iDevice, NSDevice.Device device, int passwordNumber, byte[] pass)
         {
-            byte cmd = (byte)0xB3;
-            byte mode = (byte)0x01;
+            byte cmd = 0xB3;
+            byte mode = 0x01;
 
             // 0x22 sets the ISO 15693 addressed flag (0x20) and the high data rate flag (0x02), so
             // the UID must follow in the request.
-            byte flag = (byte)0x22;
+            byte flag = 0x22;
             // 0xB3 is in the ISO 15693 custom command range, where the IC manufacturer code byte
             // must follow the command.
             byte customCmdCode = 0x02;
@@ -237,7 +237,7 @@ namespace mset.NSComInterface.Nfc.Workers
 
                 // The tag handler is cast to the ISO 15693 handler to reach TransparentCommand, so
                 // a handler of another type throws InvalidCastException here.
-                status = ((FEDM.Core.TagHandler.TH_ISO15693)device.Ic.NfcTag).TransparentCommand(mode, resDatalength * (uint)8, 0x0000, 0x846A, 0x00, reqData.ToArray(), out byte[] rspData);
+                status = ((FEDM.Core.TagHandler.TH_ISO15693)device.Ic.NfcTag).TransparentCommand(mode, resDatalength * 8, 0x0000, 0x846A, 0x00, reqData.ToArray(), out byte[] rspData);
 
                 ea.GetEvent<NSEventAggregator.ErrorLogEvent>().Publish("[" + device.Uuid + "] TransparentCommand status: " + status);
 
