@@ -59,8 +59,7 @@ namespace mset.NSDevice
         {
             get
             {
-                string type = "V";
-                return ClassName.Substring(0, ClassName.LastIndexOf(type));
+                return ClassName.Substring(0, ClassName.LastIndexOf("V"));
             }
 
         }

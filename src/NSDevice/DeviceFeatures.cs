@@ -74,8 +74,7 @@ namespace mset.NSDevice
             {
                 // The class name must contain a 'V' or Substring throws. Example: "NC17V3Feature"
                 // gives "NC17".
-                var type = "V";
-                return ClassName.Substring(0, ClassName.LastIndexOf(type));
+                return ClassName.Substring(0, ClassName.LastIndexOf("V"));
             }
 
         }

@@ -293,7 +293,7 @@ namespace mset.NSDevice
             // Invoke blocks the caller until the UI thread has run the delegate, because an
             // ObservableCollection bound in WPF must be changed on the UI thread. The list is
             // rebuilt wholesale.
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 UiDevices.Clear();
                 foreach (var item in MyDevices)
@@ -305,7 +305,7 @@ namespace mset.NSDevice
                 {
                     d.Invalidate();
                 }
-            }), DispatcherPriority.Render);
+            }, DispatcherPriority.Render);
 
         }
     }

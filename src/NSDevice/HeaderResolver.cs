@@ -46,7 +46,7 @@ namespace mset.NSDevice
             headerBlock.SetByte((byte)(tmp), 0);
             headerBlock.SetByte((byte)(nc >> 3), 1);
             headerBlock.SetByte((byte)(nc >> 11), 2);
-            headerBlock.SetByte((byte)(nc >> 19), 3); ;
+            headerBlock.SetByte((byte)(nc >> 19), 3);
             return true;
         }
         /// <summary>
@@ -59,7 +59,7 @@ namespace mset.NSDevice
         {
             if (headerBlock == null) return 0;
             // The version is 0–31; a null block gives 0.
-            return (byte)((headerBlock.GetByte(0)) & VERSION_BYTE_MSK);
+            return headerBlock.GetByte(0) & VERSION_BYTE_MSK;
         }
 
         public static void SetHeaderVersion(byte version, ref Block headerBlock)

@@ -170,7 +170,7 @@ namespace mset.NSFeatures
 
         private void CreateCopyRequireCommand()
         {
-            this.CopyRequireCommand = new RelayCommand(new Action<object>(CopyRequireCommandExecute), CanCopyRequireCommand);
+            this.CopyRequireCommand = new RelayCommand(CopyRequireCommandExecute, CanCopyRequireCommand);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace mset.NSFeatures
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
         public FeatureEnum GetEnumerator()

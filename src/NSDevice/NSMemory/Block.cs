@@ -90,7 +90,7 @@ namespace mset.NSDevice.NSMemory
             // Positions past the end read as 0; a negative position still throws.
             if (data == null || pos > data.Length - 1)
             {
-                return (byte)(0x00);
+                return 0x00;
             }
             else return data[pos];
         }
@@ -150,8 +150,7 @@ namespace mset.NSDevice.NSMemory
         /// </summary>
         internal Block Copy()
         {
-            var bk = new Block(address, data);
-            return bk;
+            return new Block(address, data);
         } 
     }
 }

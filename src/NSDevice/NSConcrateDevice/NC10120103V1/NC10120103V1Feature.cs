@@ -60,10 +60,10 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             if (memory.ContainsAddress(NC10120103V1Addresses.LOT_NUMBER_B0_ADDR))
             {
                 Block b = memory.GetRegister(NC10120103V1Addresses.LOT_NUMBER_B0_ADDR);
-                int value = (((int)b.GetByte(0)) >> 4);
-                value |= (((int)b.GetByte(1) & 0xFF) << 4);
-                value |= (((int)b.GetByte(2) & 0xFF) << 12);
-                value |= (((int)b.GetByte(3) & 0xFF) << 20);
+                int value = (b.GetByte(0) >> 4);
+                value |= ((b.GetByte(1) & 0xFF) << 4);
+                value |= ((b.GetByte(2) & 0xFF) << 12);
+                value |= ((b.GetByte(3) & 0xFF) << 20);
                 return value;
             }
             return 0;
@@ -74,7 +74,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             if (memory.ContainsAddress(NC10120103V1Addresses.LOT_NUMBER_B0_ADDR))
             {
                 Block b = memory.GetRegister(NC10120103V1Addresses.LOT_NUMBER_B0_ADDR);
-                int val = (int)b.GetByte(NC10120103V1Addresses.LOT_NUMBER_B0_OFFSET);
+                int val = b.GetByte(NC10120103V1Addresses.LOT_NUMBER_B0_OFFSET);
 
                 val &= NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK;
                 // The masked bits of byte 0 are kept, and lot bits 0-3 go into its upper nibble.
@@ -100,9 +100,9 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             {
                 Block bb = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
                 Block bl = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
-                int value = (int)((bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xff));
-                value |= (int)((bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xff) << 8);
-                value |= (int)((bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK) << 16);
+                int value = (bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xff);
+                value |= ((bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xff) << 8);
+                value |= ((bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK) << 16);
                 return value;
             }
             return 0;
@@ -115,7 +115,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                 Block bb = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
                 Block bl = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
 
-                int bin = (int)bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET);
+                int bin = bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET);
 
                 bin &= NC10120103V1Addresses.LOT_NUMBER_B0_MSK;
                 // Serial bits 16-19 go into the low nibble; the bits left by the mask are kept.
@@ -671,10 +671,10 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
             {
                 Block bd = memory.GetRegister(NC10120103V1Addresses.TOTAL_TIME_B2_ADDR);
                 Block bd2 = memory.GetRegister(NC10120103V1Addresses.TOTAL_TIME_B0_ADDR);
-                int fix = (int)((bd.GetByte(1) & 0xC0) >> 6);
-                int byte1 = (int)(bd2.GetByte(2) & 0xFF);
-                int byte2 = (int)(bd2.GetByte(3) & 0xFF);
-                return (int)(((fix << 16)) | (byte2 << 8) | (byte1));
+                int fix = ((bd.GetByte(1) & 0xC0) >> 6);
+                int byte1 = (bd2.GetByte(2) & 0xFF);
+                int byte2 = (bd2.GetByte(3) & 0xFF);
+                return ((fix << 16) | (byte2 << 8) | (byte1));
             }
             else
                 return 0.0;
@@ -690,8 +690,8 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
                 // The low 6 bits of byte 1 are kept. Only bits 16-17 of time go into bits 6-7, so
                 // values of 262144 and above wrap.
                 int b1 = ((bd.GetByte(1) & 0x3F) | (((time >> 16) & 0x3) << 6));
-                int byte1 = (int)(time & 0xFF);
-                int byte2 = (int)(((time >> 8) & 0xFF));
+                int byte1 = (time & 0xFF);
+                int byte2 = ((time >> 8) & 0xFF);
                 bd.SetByte((byte)(b1 & 0xFF), 1);
                 bd2.SetByte((byte)(byte1), 2);
                 bd2.SetByte((byte)(byte2), 3);

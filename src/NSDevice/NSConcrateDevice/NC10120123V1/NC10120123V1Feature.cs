@@ -496,7 +496,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
             if (memory.ContainsAddress(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR))
             {
                 Block calBlock = memory.GetRegister(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B0_ADDR);
-                int value = (int)((calBlock.GetByte(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B1_OFFSET) << 8 & 0xFF00) | (calBlock.GetByte(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B0_OFFSET) & 0xFF));
+                int value = ((calBlock.GetByte(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B1_OFFSET) << 8 & 0xFF00) | (calBlock.GetByte(NC10120123V1Addresses.CAL_MIN_CURRENT_TICKS_B0_OFFSET) & 0xFF));
 
                 return value;
             }
@@ -529,7 +529,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120123V1
             if (memory.ContainsAddress(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR))
             {
                 Block calBlock = memory.GetRegister(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B0_ADDR);
-                int value = (int)((calBlock.GetByte(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B1_OFFSET) << 8 & 0xFF00) | (calBlock.GetByte(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B0_OFFSET) & 0xFF));
+                int value = ((calBlock.GetByte(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B1_OFFSET) << 8 & 0xFF00) | (calBlock.GetByte(NC10120123V1Addresses.CAL_MAX_CURRENT_TICKS_B0_OFFSET) & 0xFF));
 
                 return value;
             }

@@ -497,7 +497,7 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120129V1
                 // Inverse of the mapping in GetAOCCurrent. With the same calibration, 800 mA
                 // becomes (800 + 100) / 0.5 = 1800 ticks. When the calibration difference is zero
                 // or less, nothing is written.
-                int part = (int)Math.Round((value - q) / k); ;
+                int part = (int)Math.Round((value - q) / k);
 
                 WriteDutyCycleIMax(part);
             }
