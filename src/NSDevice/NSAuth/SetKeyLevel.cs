@@ -132,7 +132,7 @@ namespace mset.NSDevice.NSAuth
         /// </summary>
         public void Restore()
         {          
-            SetKey(BackupKeyBytes); ;            
+            SetKey(BackupKeyBytes);            
         }
 
         public void Backup()
@@ -166,7 +166,7 @@ namespace mset.NSDevice.NSAuth
 
                 if (r.IsMatch(key))
                 {
-                    if (key.Length < 8)
+                    if (key.Length < KeyContainer.KeyNumberLength)
                     {
                         // When KeyNumberLength is 8, "abc" reports 5 missing characters. Any count
                         // above 1 selects the plural resource.
@@ -182,7 +182,7 @@ namespace mset.NSDevice.NSAuth
 
                         return false;
                     }
-                    else if (key.Length > 8)
+                    else if (key.Length > KeyContainer.KeyNumberLength)
                     {
                         int number = key.Length - KeyContainer.KeyNumberLength ;
                         if (number > 1)
