@@ -144,10 +144,10 @@ namespace mset.NSDevice
         public bool IsFeatureInitialize(FeatureBase feature)
         {
             // A feature with no required registers counts as initialized.
-            var queryleRegList = GetReadRequiredFeatureDataAdresses(feature);
+            var readRequiredAddresses = GetReadRequiredFeatureDataAdresses(feature);
 
             var isInited = true;
-            foreach (int adress in queryleRegList)
+            foreach (int adress in readRequiredAddresses)
             {
                 bool isPresentAdr = false;
                 // Each address scans the whole memory map, so the cost is addresses times

@@ -195,12 +195,12 @@ namespace mset.NSDevice.NSMemory
             s += "═══╬════════════\n";
             foreach (KeyValuePair<int, Block> kv in memory)
             {
-                Block irRegister = kv.Value;
-                if (irRegister is null) continue;
-                s += irRegister.GetAddress().ToString("X2") + " ║ ";
+                Block register = kv.Value;
+                if (register is null) continue;
+                s += register.GetAddress().ToString("X2") + " ║ ";
                 for (int b = BlockSize - 1; b >= 0; b--)
                 {
-                    s += irRegister.GetByte(b).ToString("X2") + " ";
+                    s += register.GetByte(b).ToString("X2") + " ";
                 }
                 s += "\n";
             }

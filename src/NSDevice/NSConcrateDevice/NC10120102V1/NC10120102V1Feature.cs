@@ -61,10 +61,10 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
             if (memory.ContainsAddress(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR))
             {
 
-                Block block32 = this.memory.GetRegister(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR);
+                Block lotBlock = this.memory.GetRegister(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR);
                 // The lot number is 28 bits: the upper nibble of byte 0, then bytes 1-3. For
                 // example, 0x1234567 is stored as a nibble of 7 followed by 0x56, 0x34 and 0x12.
-                return ((block32.GetByte(0)) >> 4 | ((block32.GetByte(1) & 0xFF) << 4) | ((block32.GetByte(2) & 0xFF) << 12) | ((block32.GetByte(3) & 0xFF) << 20));
+                return ((lotBlock.GetByte(0)) >> 4 | ((lotBlock.GetByte(1) & 0xFF) << 4) | ((lotBlock.GetByte(2) & 0xFF) << 12) | ((lotBlock.GetByte(3) & 0xFF) << 20));
             }
             return 0;
         }        
@@ -73,19 +73,19 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
         {
             if (memory.ContainsAddress(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR))
             {
-                Block block32 = this.memory.GetRegister(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR);
-                int k = block32.GetByte(NC10120102V1Addresses.LOT_NUMBER_B0_OFFSET);
+                Block lotBlock = this.memory.GetRegister(NC10120102V1Addresses.LOT_NUMBER_B0_ADDR);
+                int k = lotBlock.GetByte(NC10120102V1Addresses.LOT_NUMBER_B0_OFFSET);
 
                 // Only the bits selected by this mask are kept before the lot's low nibble is
                 // merged into the upper half of byte 0. Bits 28-31 of lot are not stored.
                 k &= NC10120102V1Addresses.SERIAL_NUMBER_B2_MSK;
                 k |= ((lot & 0x0F) << 4);
-                block32.SetByte((byte)k, 0);
-                block32.SetByte((byte)(lot >> 4), 1);
-                block32.SetByte((byte)(lot >> 12), 2);
-                block32.SetByte((byte)(lot >> 20), 3);
+                lotBlock.SetByte((byte)k, 0);
+                lotBlock.SetByte((byte)(lot >> 4), 1);
+                lotBlock.SetByte((byte)(lot >> 12), 2);
+                lotBlock.SetByte((byte)(lot >> 20), 3);
 
-                this.memory.SetMemory(block32);
+                this.memory.SetMemory(lotBlock);
             }
         }
 
@@ -96,12 +96,12 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
         {
             if (memory.ContainsAddress(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR) && memory.ContainsAddress(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR))
             {
-                Block block322 = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR);
-                Block block323 = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR);
+                Block serialB2Block = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR);
+                Block serialB0Block = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR);
                 // The serial number is 20 bits: a low and a middle byte from the B0 block, plus
                 // the masked upper bits from the B2 block. For example, 0x12345 reads as 0x45,
                 // 0x23 and 1.
-                return ((block323.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xFF) | ((block323.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xFF) << 8) | ((block322.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120102V1Addresses.SERIAL_NUMBER_B2_MSK) << 16));
+                return ((serialB0Block.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xFF) | ((serialB0Block.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xFF) << 8) | ((serialB2Block.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120102V1Addresses.SERIAL_NUMBER_B2_MSK) << 16));
             }
             return 0;
         }
@@ -110,20 +110,20 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120102V1
         {
             if (memory.ContainsAddress(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR) && memory.ContainsAddress(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR))
             {
-                Block block32 = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR);
-                Block block322 = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR);
-                int k = block32.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B2_OFFSET);
+                Block serialB2Block = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B2_ADDR);
+                Block serialB0Block = this.memory.GetRegister(NC10120102V1Addresses.SERIAL_NUMBER_B0_ADDR);
+                int k = serialB2Block.GetByte(NC10120102V1Addresses.SERIAL_NUMBER_B2_OFFSET);
                 
                 // Only the bits selected by LOT_NUMBER_B0_MSK are kept, then the serial's bits
                 // 16-19 are merged in. Higher serial bits are dropped.
                 k &= NC10120102V1Addresses.LOT_NUMBER_B0_MSK;
                 k |= ((serial >> 16) & 0x0F);
-                block32.SetByte((byte)(k & 0xFF), 0);
-                block322.SetByte((byte)((serial >> 8) & 0xFF), 3);
-                block322.SetByte((byte)(serial & 0xFF), 2);
+                serialB2Block.SetByte((byte)(k & 0xFF), 0);
+                serialB0Block.SetByte((byte)((serial >> 8) & 0xFF), 3);
+                serialB0Block.SetByte((byte)(serial & 0xFF), 2);
                 // Both blocks were changed, so both are written back.
-                this.memory.SetMemory(block32);
-                this.memory.SetMemory(block322);
+                this.memory.SetMemory(serialB2Block);
+                this.memory.SetMemory(serialB0Block);
             }
         }
 

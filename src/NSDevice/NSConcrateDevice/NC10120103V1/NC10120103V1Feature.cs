@@ -98,11 +98,11 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         {
             if (memory.ContainsAddress(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR) && memory.ContainsAddress(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR))
             {
-                Block bb = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
-                Block bl = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
-                int value = (bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xff);
-                value |= ((bl.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xff) << 8);
-                value |= ((bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK) << 16);
+                Block serialB2Block = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
+                Block serialB0Block = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
+                int value = (serialB0Block.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B0_OFFSET) & 0xff);
+                value |= ((serialB0Block.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B1_OFFSET) & 0xff) << 8);
+                value |= ((serialB2Block.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET) & NC10120103V1Addresses.SERIAL_NUMBER_B2_MSK) << 16);
                 return value;
             }
             return 0;
@@ -112,22 +112,22 @@ namespace mset.NSDevice.NSConcrateDevice.NC10120103V1
         {
             if (memory.ContainsAddress(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR) && memory.ContainsAddress(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR))
             {
-                Block bb = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
-                Block bl = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
+                Block serialB2Block = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B2_ADDR);
+                Block serialB0Block = memory.GetRegister(NC10120103V1Addresses.SERIAL_NUMBER_B0_ADDR);
 
-                int bin = bb.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET);
+                int bin = serialB2Block.GetByte(NC10120103V1Addresses.SERIAL_NUMBER_B2_OFFSET);
 
                 bin &= NC10120103V1Addresses.LOT_NUMBER_B0_MSK;
                 // Serial bits 16-19 go into the low nibble; the bits left by the mask are kept.
                 // Bits above 19 are lost.
                 bin |= ((serial >> 16) & 0x0F);
 
-                bb.SetByte((byte)(bin & 0xFF), 0);
-                bl.SetByte((byte)((serial >> 8) & 0xFF), 3);
-                bl.SetByte((byte)(serial & 0xFF), 2);
+                serialB2Block.SetByte((byte)(bin & 0xFF), 0);
+                serialB0Block.SetByte((byte)((serial >> 8) & 0xFF), 3);
+                serialB0Block.SetByte((byte)(serial & 0xFF), 2);
 
-                memory.SetMemory(bb);
-                memory.SetMemory(bl);
+                memory.SetMemory(serialB2Block);
+                memory.SetMemory(serialB0Block);
             }
         }
 
